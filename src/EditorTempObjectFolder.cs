@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Component with no members, used as a marker.
+/// </summary>
+public class EditorTempObjectFolder : MonoBehaviour {
+
+}

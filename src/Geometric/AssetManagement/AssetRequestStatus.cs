@@ -1,0 +1,13 @@
+namespace Geometric.AssetManagement
+{
+    /// <summary>
+    /// Default means no request has been started yet.
+    /// </summary>
+    public enum AssetRequestStatus
+    { 
+        Default,
+        InProgress,   
+        Completed,
+        Failed,
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no members of its own beyond UniverseBehaviour.
+/// </summary>
+public class SceneLoaderGroup : UniverseBehaviour
+{
+}
