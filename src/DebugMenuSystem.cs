@@ -195,7 +195,7 @@ public class DebugMenuSystem
 	{
 		if ( term != null )
 		{
-			term.Clear( backgroundColor: Terminal.Colors.Black, foregroundColor: Terminal.Colors.LightGrey );
+			term.Clear( colBG: Terminal.Colors.Black, colFG: Terminal.Colors.LightGrey );
 		}
 		// The terminal is cleared first so the new view draws on a blank screen; term may still be
 		// unset.

@@ -422,6 +422,10 @@ public class SceneLoader : UniverseBehaviour
 				_currentLoadOperation = loadOperation;
 				_currentLoadOperation.completed += OnLoadOperationDone;
 			}
+			else
+			{
+				loadOperation.completed += _ => PostLoadSceneAsync?.Invoke(sceneName, this);
+			}
 		}
 	}
 

@@ -53,6 +53,16 @@ public class Terminal {
 
 	public int lastX, lastY;
 
+	/// <summary>
+	/// 4-bit palette indices in the usual 16-colour text-mode order.
+	/// </summary>
+	public static class Colors {
+		public const uint Black = 0;
+		public const uint Cyan = 3;
+		public const uint LightGrey = 7;
+		public const uint White = 15;
+	}
+
 	public Terminal(Material textMaterial, BitmapFontProperties fontProps, int xChars, int yChars) {
 		this.fontProps = fontProps;
 		xTermChars = xChars;

@@ -1,18 +1,8 @@
 using System;
-using UnityEngine.Events;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace Geometric.AssetManagement
 {
-    /// <summary>
-    /// Callback target for shared requests; a request notifies every registered loader.
-    /// </summary>
-    public interface IAssetLoader
-    {
-        void OnAssetLoadSucceeded(AssetRequest request);
-        void OnAssetLoadFailed(AssetRequest request);
-    }
-    
     /// <summary>
     /// Single-asset loader over a shared request; Clear must be called to drop its claim on the
     /// request.

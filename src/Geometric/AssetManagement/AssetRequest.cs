@@ -4,14 +4,6 @@ using UnityEngine;
 
 namespace Geometric.AssetManagement
 {
-    public enum AssetRequestStatus
-    {
-        Default = 0,
-        InProgress = 1,
-        Completed = 2,
-        Failed = 3
-    }
-    
     /// <summary>
     /// Shared request for one address, moving from Default to InProgress to Completed or Failed;
     /// its loaders are notified on every completion.

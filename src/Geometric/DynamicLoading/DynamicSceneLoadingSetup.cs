@@ -402,6 +402,7 @@ namespace Geometric.DynamicLoading
             {
                 using var statsFile = new System.IO.StringWriter();
                 _currentSceneLoadingStats.WriteReport(statsFile);
+                Debug.Log(statsFile.ToString());
             }
             // Parts are emptied last, so a later load must rebuild them.
             _parts.Clear();
@@ -551,6 +552,7 @@ namespace Geometric.DynamicLoading
 
             var settings = GetSettings();
             bool isUnloadable = settings.IsUnloadable();
+            if (settings.GatherStats) _currentSceneLoadingStats = new SceneLoadingStats(_sceneName, _prefabsToLoad.Count);
             bool shouldRecordStats = _currentSceneLoadingStats != null;
             if (shouldRecordStats)
                 for (int i = 0; i < _currentSceneLoadingStats.BaselineCalculationFrames; i++)

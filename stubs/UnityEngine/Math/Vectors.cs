@@ -1,0 +1,555 @@
+// Stand-in for the Unity engine: the Vector2, Vector3 and Vector4 value types.
+using System;
+using System.Globalization;
+using Newtonsoft.Json;
+
+namespace UnityEngine {
+	[JsonObject(MemberSerialization.Fields)]
+	public struct Vector2 : IEquatable<Vector2>, IFormattable {
+		public const float kEpsilon = 0.00001f;
+		public const float kEpsilonNormalSqrt = 1e-15f;
+
+		public float x;
+		public float y;
+
+		public Vector2(float x, float y) {
+			this.x = x;
+			this.y = y;
+		}
+
+		public float this[int index] {
+			get {
+				switch (index) {
+					case 0: return x;
+					case 1: return y;
+					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+				}
+			}
+			set {
+				switch (index) {
+					case 0: x = value; break;
+					case 1: y = value; break;
+					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+				}
+			}
+		}
+
+		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
+		public static Vector2 one { get { return new Vector2(1f, 1f); } }
+		public static Vector2 up { get { return new Vector2(0f, 1f); } }
+		public static Vector2 down { get { return new Vector2(0f, -1f); } }
+		public static Vector2 left { get { return new Vector2(-1f, 0f); } }
+		public static Vector2 right { get { return new Vector2(1f, 0f); } }
+		public static Vector2 positiveInfinity { get { return new Vector2(float.PositiveInfinity, float.PositiveInfinity); } }
+		public static Vector2 negativeInfinity { get { return new Vector2(float.NegativeInfinity, float.NegativeInfinity); } }
+
+		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+		public float sqrMagnitude { get { return x * x + y * y; } }
+
+		public Vector2 normalized {
+			get {
+				var v = new Vector2(x, y);
+				v.Normalize();
+				return v;
+			}
+		}
+
+		public void Set(float newX, float newY) {
+			x = newX;
+			y = newY;
+		}
+
+		public void Normalize() {
+			float mag = magnitude;
+			if (mag > kEpsilon) {
+				this = this / mag;
+			} else {
+				this = zero;
+			}
+		}
+
+		public void Scale(Vector2 scale) {
+			x *= scale.x;
+			y *= scale.y;
+		}
+
+		public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
+		public static float Dot(Vector2 lhs, Vector2 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y; }
+		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
+		public static float SqrMagnitude(Vector2 a) { return a.x * a.x + a.y * a.y; }
+		public static Vector2 Perpendicular(Vector2 inDirection) { return new Vector2(-inDirection.y, inDirection.x); }
+		public static Vector2 Min(Vector2 lhs, Vector2 rhs) { return new Vector2(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y)); }
+		public static Vector2 Max(Vector2 lhs, Vector2 rhs) { return new Vector2(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y)); }
+
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) {
+			t = Mathf.Clamp01(t);
+			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+		}
+
+		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) {
+			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+		}
+
+		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta) {
+			float dx = target.x - current.x;
+			float dy = target.y - current.y;
+			float sqDist = dx * dx + dy * dy;
+			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) {
+				return target;
+			}
+			float dist = (float)Math.Sqrt(sqDist);
+			return new Vector2(current.x + dx / dist * maxDistanceDelta, current.y + dy / dist * maxDistanceDelta);
+		}
+
+		public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal) {
+			float factor = -2f * Dot(inNormal, inDirection);
+			return new Vector2(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y);
+		}
+
+		public static float Angle(Vector2 from, Vector2 to) {
+			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			if (denominator < kEpsilonNormalSqrt) {
+				return 0f;
+			}
+			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+		}
+
+		public static float SignedAngle(Vector2 from, Vector2 to) {
+			float unsignedAngle = Angle(from, to);
+			float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
+			return unsignedAngle * sign;
+		}
+
+		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength) {
+			float sqrMag = vector.sqrMagnitude;
+			if (sqrMag > maxLength * maxLength) {
+				float mag = (float)Math.Sqrt(sqrMag);
+				return new Vector2(vector.x / mag * maxLength, vector.y / mag * maxLength);
+			}
+			return vector;
+		}
+
+		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
+		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
+		public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
+		public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.x / b.x, a.y / b.y); }
+		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
+		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
+		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
+		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
+
+		public static bool operator ==(Vector2 lhs, Vector2 rhs) {
+			float dx = lhs.x - rhs.x;
+			float dy = lhs.y - rhs.y;
+			return dx * dx + dy * dy < kEpsilon * kEpsilon;
+		}
+
+		public static bool operator !=(Vector2 lhs, Vector2 rhs) { return !(lhs == rhs); }
+
+		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
+		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
+
+		public override bool Equals(object other) { return other is Vector2 && Equals((Vector2)other); }
+		public bool Equals(Vector2 other) { return x == other.x && y == other.y; }
+		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
+
+		public override string ToString() { return ToString(null, null); }
+		public string ToString(string format) { return ToString(format, null); }
+
+		public string ToString(string format, IFormatProvider formatProvider) {
+			if (string.IsNullOrEmpty(format)) format = "F2";
+			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ")";
+		}
+	}
+
+	[JsonObject(MemberSerialization.Fields)]
+	public struct Vector3 : IEquatable<Vector3>, IFormattable {
+		public const float kEpsilon = 0.00001f;
+		public const float kEpsilonNormalSqrt = 1e-15f;
+
+		public float x;
+		public float y;
+		public float z;
+
+		public Vector3(float x, float y, float z) {
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
+
+		public Vector3(float x, float y) {
+			this.x = x;
+			this.y = y;
+			z = 0f;
+		}
+
+		public float this[int index] {
+			get {
+				switch (index) {
+					case 0: return x;
+					case 1: return y;
+					case 2: return z;
+					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+			set {
+				switch (index) {
+					case 0: x = value; break;
+					case 1: y = value; break;
+					case 2: z = value; break;
+					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+		}
+
+		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
+		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
+		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
+		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
+		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
+		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
+		public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
+		public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
+
+		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
+		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
+		public Vector3 normalized { get { return Normalize(this); } }
+
+		public void Set(float newX, float newY, float newZ) {
+			x = newX;
+			y = newY;
+			z = newZ;
+		}
+
+		public void Normalize() {
+			this = Normalize(this);
+		}
+
+		public void Scale(Vector3 scale) {
+			x *= scale.x;
+			y *= scale.y;
+			z *= scale.z;
+		}
+
+		public static Vector3 Normalize(Vector3 value) {
+			float mag = Magnitude(value);
+			if (mag > kEpsilon) {
+				return value / mag;
+			}
+			return zero;
+		}
+
+		public static float Magnitude(Vector3 vector) { return (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z); }
+		public static float SqrMagnitude(Vector3 vector) { return vector.x * vector.x + vector.y * vector.y + vector.z * vector.z; }
+		public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
+
+		public static Vector3 Cross(Vector3 lhs, Vector3 rhs) {
+			return new Vector3(
+				lhs.y * rhs.z - lhs.z * rhs.y,
+				lhs.z * rhs.x - lhs.x * rhs.z,
+				lhs.x * rhs.y - lhs.y * rhs.x);
+		}
+
+		public static float Distance(Vector3 a, Vector3 b) {
+			float dx = a.x - b.x;
+			float dy = a.y - b.y;
+			float dz = a.z - b.z;
+			return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
+		}
+
+		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+		public static Vector3 Min(Vector3 lhs, Vector3 rhs) { return new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z)); }
+		public static Vector3 Max(Vector3 lhs, Vector3 rhs) { return new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z)); }
+
+		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) {
+			return LerpUnclamped(a, b, Mathf.Clamp01(t));
+		}
+
+		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) {
+			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+		}
+
+		/// <summary>
+		/// Interpolates the direction along the great circle and the length linearly; t is clamped.
+		/// </summary>
+		public static Vector3 Slerp(Vector3 a, Vector3 b, float t) {
+			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
+		}
+
+		public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t) {
+			float aMag = a.magnitude;
+			float bMag = b.magnitude;
+			if (aMag < kEpsilon || bMag < kEpsilon) {
+				return LerpUnclamped(a, b, t);
+			}
+			float lerpedMagnitude = aMag + (bMag - aMag) * t;
+			float dot = Dot(a, b) / (aMag * bMag);
+			if (dot > 1f - kEpsilon) {
+				return LerpUnclamped(a, b, t);
+			}
+			Vector3 aNorm = a / aMag;
+			Vector3 axis;
+			float angle;
+			if (dot < -1f + kEpsilon) {
+				axis = OrthoNormalVectorFast(aNorm);
+				angle = Mathf.PI * t;
+			} else {
+				axis = Normalize(Cross(a, b));
+				angle = (float)Math.Acos(dot) * t;
+			}
+			return RotateAroundAxis(aNorm, axis, angle) * lerpedMagnitude;
+		}
+
+		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
+			float dx = target.x - current.x;
+			float dy = target.y - current.y;
+			float dz = target.z - current.z;
+			float sqDist = dx * dx + dy * dy + dz * dz;
+			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) {
+				return target;
+			}
+			float dist = (float)Math.Sqrt(sqDist);
+			return new Vector3(
+				current.x + dx / dist * maxDistanceDelta,
+				current.y + dy / dist * maxDistanceDelta,
+				current.z + dz / dist * maxDistanceDelta);
+		}
+
+		public static Vector3 Project(Vector3 vector, Vector3 onNormal) {
+			float sqrMag = Dot(onNormal, onNormal);
+			if (sqrMag < Mathf.Epsilon) {
+				return zero;
+			}
+			float dot = Dot(vector, onNormal);
+			return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
+		}
+
+		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) {
+			float sqrMag = Dot(planeNormal, planeNormal);
+			if (sqrMag < Mathf.Epsilon) {
+				return vector;
+			}
+			float dot = Dot(vector, planeNormal);
+			return new Vector3(
+				vector.x - planeNormal.x * dot / sqrMag,
+				vector.y - planeNormal.y * dot / sqrMag,
+				vector.z - planeNormal.z * dot / sqrMag);
+		}
+
+		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) {
+			float factor = -2f * Dot(inNormal, inDirection);
+			return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
+		}
+
+		/// <summary>
+		/// Unsigned angle in degrees, 0 to 180; 0 if either vector is (nearly) zero.
+		/// </summary>
+		public static float Angle(Vector3 from, Vector3 to) {
+			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			if (denominator < kEpsilonNormalSqrt) {
+				return 0f;
+			}
+			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+		}
+
+		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) {
+			float unsignedAngle = Angle(from, to);
+			float sign = Mathf.Sign(Dot(axis, Cross(from, to)));
+			return unsignedAngle * sign;
+		}
+
+		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) {
+			float sqrMag = vector.sqrMagnitude;
+			if (sqrMag > maxLength * maxLength) {
+				float mag = (float)Math.Sqrt(sqrMag);
+				return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
+			}
+			return vector;
+		}
+
+		// Unit vector perpendicular to the unit vector n.
+		private static Vector3 OrthoNormalVectorFast(Vector3 n) {
+			if (Math.Abs(n.z) > 0.70710678f) {
+				float k = 1f / (float)Math.Sqrt(n.y * n.y + n.z * n.z);
+				return new Vector3(0f, -n.z * k, n.y * k);
+			}
+			float k2 = 1f / (float)Math.Sqrt(n.x * n.x + n.y * n.y);
+			return new Vector3(-n.y * k2, n.x * k2, 0f);
+		}
+
+		// Rodrigues rotation of v about the unit axis by angle radians, in the same sense as Quaternion.AngleAxis.
+		private static Vector3 RotateAroundAxis(Vector3 v, Vector3 axis, float angle) {
+			float c = (float)Math.Cos(angle);
+			float s = (float)Math.Sin(angle);
+			return v * c + Cross(axis, v) * s + axis * (Dot(axis, v) * (1f - c));
+		}
+
+		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
+		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
+
+		public static bool operator ==(Vector3 lhs, Vector3 rhs) {
+			float dx = lhs.x - rhs.x;
+			float dy = lhs.y - rhs.y;
+			float dz = lhs.z - rhs.z;
+			return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+		}
+
+		public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
+
+		public override bool Equals(object other) { return other is Vector3 && Equals((Vector3)other); }
+		public bool Equals(Vector3 other) { return x == other.x && y == other.y && z == other.z; }
+		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
+
+		public override string ToString() { return ToString(null, null); }
+		public string ToString(string format) { return ToString(format, null); }
+
+		public string ToString(string format, IFormatProvider formatProvider) {
+			if (string.IsNullOrEmpty(format)) format = "F2";
+			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " +
+			       z.ToString(format, formatProvider) + ")";
+		}
+	}
+
+	[JsonObject(MemberSerialization.Fields)]
+	public struct Vector4 : IEquatable<Vector4>, IFormattable {
+		public const float kEpsilon = 0.00001f;
+
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Vector4(float x, float y, float z, float w) {
+			this.x = x;
+			this.y = y;
+			this.z = z;
+			this.w = w;
+		}
+
+		public Vector4(float x, float y, float z) : this(x, y, z, 0f) { }
+		public Vector4(float x, float y) : this(x, y, 0f, 0f) { }
+
+		public float this[int index] {
+			get {
+				switch (index) {
+					case 0: return x;
+					case 1: return y;
+					case 2: return z;
+					case 3: return w;
+					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+				}
+			}
+			set {
+				switch (index) {
+					case 0: x = value; break;
+					case 1: y = value; break;
+					case 2: z = value; break;
+					case 3: w = value; break;
+					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+				}
+			}
+		}
+
+		public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
+		public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
+		public static Vector4 positiveInfinity { get { return new Vector4(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
+		public static Vector4 negativeInfinity { get { return new Vector4(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
+
+		public float magnitude { get { return (float)Math.Sqrt(Dot(this, this)); } }
+		public float sqrMagnitude { get { return Dot(this, this); } }
+		public Vector4 normalized { get { return Normalize(this); } }
+
+		public void Set(float newX, float newY, float newZ, float newW) {
+			x = newX;
+			y = newY;
+			z = newZ;
+			w = newW;
+		}
+
+		public void Normalize() {
+			this = Normalize(this);
+		}
+
+		public void Scale(Vector4 scale) {
+			x *= scale.x;
+			y *= scale.y;
+			z *= scale.z;
+			w *= scale.w;
+		}
+
+		public static Vector4 Normalize(Vector4 a) {
+			float mag = a.magnitude;
+			if (mag > kEpsilon) {
+				return a / mag;
+			}
+			return zero;
+		}
+
+		public static float Dot(Vector4 a, Vector4 b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
+		public static float Distance(Vector4 a, Vector4 b) { return (a - b).magnitude; }
+		public static float Magnitude(Vector4 a) { return a.magnitude; }
+		public static float SqrMagnitude(Vector4 a) { return Dot(a, a); }
+		public static Vector4 Scale(Vector4 a, Vector4 b) { return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w); }
+		public static Vector4 Min(Vector4 lhs, Vector4 rhs) { return new Vector4(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z), Mathf.Min(lhs.w, rhs.w)); }
+		public static Vector4 Max(Vector4 lhs, Vector4 rhs) { return new Vector4(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z), Mathf.Max(lhs.w, rhs.w)); }
+
+		public static Vector4 Lerp(Vector4 a, Vector4 b, float t) {
+			return LerpUnclamped(a, b, Mathf.Clamp01(t));
+		}
+
+		public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t) {
+			return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
+		}
+
+		public static Vector4 MoveTowards(Vector4 current, Vector4 target, float maxDistanceDelta) {
+			Vector4 toVector = target - current;
+			float sqDist = toVector.sqrMagnitude;
+			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) {
+				return target;
+			}
+			return current + toVector / (float)Math.Sqrt(sqDist) * maxDistanceDelta;
+		}
+
+		public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
+		public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
+		public static Vector4 operator -(Vector4 a) { return new Vector4(-a.x, -a.y, -a.z, -a.w); }
+		public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
+		public static Vector4 operator *(float d, Vector4 a) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
+		public static Vector4 operator /(Vector4 a, float d) { return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d); }
+
+		public static bool operator ==(Vector4 lhs, Vector4 rhs) {
+			return (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
+		}
+
+		public static bool operator !=(Vector4 lhs, Vector4 rhs) { return !(lhs == rhs); }
+
+		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
+		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
+		public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
+		public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
+
+		public override bool Equals(object other) { return other is Vector4 && Equals((Vector4)other); }
+		public bool Equals(Vector4 other) { return x == other.x && y == other.y && z == other.z && w == other.w; }
+		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+
+		public override string ToString() { return ToString(null, null); }
+		public string ToString(string format) { return ToString(format, null); }
+
+		public string ToString(string format, IFormatProvider formatProvider) {
+			if (string.IsNullOrEmpty(format)) format = "F2";
+			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " +
+			       z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
+		}
+	}
+}
