@@ -376,8 +376,8 @@ public class SmoothPath : UniverseBehaviour
                 // a segment to Manual starts from the current shape.
                 if (configVersion > 0 && segment.type != SegmentType.Manual)
                 {
-                    this.SetControlPoint(cIdx, 0, bezierPath_obj.GetPoint(cIdx * 3 + 1));
-                    this.SetControlPoint(cIdx, 1, bezierPath_obj.GetPoint(cIdx * 3 + 2));
+                    this.SetControlPoint(cIdx, 0, transform.TransformPoint(bezierPath_obj.GetPoint(cIdx * 3 + 1)));
+                    this.SetControlPoint(cIdx, 1, transform.TransformPoint(bezierPath_obj.GetPoint(cIdx * 3 + 2)));
                 }
             }
         }

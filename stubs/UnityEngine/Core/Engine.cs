@@ -258,12 +258,17 @@ namespace UnityEngine {
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
 			if (typeof(Delegate).IsAssignableFrom(t) || t.IsPointer || t.IsInterface) return false;
 			if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
-			if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && IsSerializableType(t.GetGenericArguments()[0]);
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
+			// Other generic types: only the project's own [Serializable] ones (Unity 2020.1+), not .NET's (Dictionary, Nullable).
+			if (t.IsGenericType && t.Assembly == typeof(object).Assembly) return false;
 			if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsSerializable;
 			return t.IsSerializable && !t.IsAbstract || t == typeof(AnimationCurve);
 		}
 		internal static IEnumerable<FieldInfo> SerializedFields(Type type) {
 			var fields = new List<FieldInfo>();
+			// The engine's own value types (vectors, bounds, keys) keep all their fields, as Unity serialises them natively.
+			if (type.IsValueType && type.Assembly == typeof(Object).Assembly)
+				return type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsNotSerialized).ToList();
 			for (var t = type; t != null && t != typeof(object); t = t.BaseType) {
 				if (typeof(Object).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly) break;
 				fields.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(IsSerialized));
@@ -279,16 +284,19 @@ namespace UnityEngine {
 				if (value == null) {
 					if (t == typeof(string)) value = "";
 					else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
-					else if (t.IsGenericType) value = Activator.CreateInstance(t);
 					else if (t == typeof(AnimationCurve)) value = new AnimationCurve();
-					else if (t.IsClass && !typeof(Object).IsAssignableFrom(t)) value = Activator.CreateInstance(t, true);
+					else if (t.IsClass && !typeof(Object).IsAssignableFrom(t)) value = New(t);
 					if (value == null) continue;
 					f.SetValue(obj, value);
 				}
-				if (t.IsClass && t != typeof(string) && !t.IsArray && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t) && t != typeof(AnimationCurve))
+				if (t.IsClass && t != typeof(string) && !t.IsArray && t.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(t) && t != typeof(AnimationCurve))
 					InitSerializedDefaults(value, depth + 1);
 			}
 		}
+
+		// A serialised class without a parameterless constructor is made uninitialised.
+		static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+			? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
 		// Instantiate: clones the whole hierarchy and its components' serialised fields.
 		internal static Object Clone(Object original, Transform parent, bool worldPositionStays, bool hasPose = false, Vector3 pos = default, Quaternion rot = default) {
@@ -373,7 +381,7 @@ namespace UnityEngine {
 			}
 			var type = v.GetType();
 			if (shallow || type.IsValueType || !type.IsSerializable || depth > 7) return v;
-			var clone = Activator.CreateInstance(type, true);
+			var clone = New(type);
 			foreach (var f in SerializedFields(type)) f.SetValue(clone, CloneValue(f.GetValue(v), map, false, depth + 1));
 			return clone;
 		}

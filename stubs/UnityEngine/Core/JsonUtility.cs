@@ -14,10 +14,16 @@ namespace UnityEngine {
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization) {
 				var p = base.CreateProperty(member, memberSerialization);
 				p.Readable = p.Writable = true;
+				p.Ignored = false;
 				return p;
 			}
 			protected override JsonObjectContract CreateObjectContract(Type objectType) {
 				var c = base.CreateObjectContract(objectType);
+				// Unity builds a class without a parameterless constructor without running any constructor.
+				if (c.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) {
+					c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+					c.DefaultCreatorNonPublic = false;
+				}
 				if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType)) {
 					c.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
 					c.OnDeserializedCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());

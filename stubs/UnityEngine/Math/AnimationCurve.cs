@@ -9,10 +9,10 @@ namespace UnityEngine {
 	/// </summary>
 	[JsonObject(MemberSerialization.Fields)]
 	public struct Keyframe {
-		[JsonProperty("time")] private float m_Time;
-		[JsonProperty("value")] private float m_Value;
-		[JsonProperty("inTangent")] private float m_InTangent;
-		[JsonProperty("outTangent")] private float m_OutTangent;
+		[JsonProperty("time"), SerializeField] private float m_Time;
+		[JsonProperty("value"), SerializeField] private float m_Value;
+		[JsonProperty("inTangent"), SerializeField] private float m_InTangent;
+		[JsonProperty("outTangent"), SerializeField] private float m_OutTangent;
 
 		public Keyframe(float time, float value) {
 			m_Time = time;
@@ -40,7 +40,7 @@ namespace UnityEngine {
 	/// </summary>
 	[JsonObject(MemberSerialization.OptIn)]
 	public class AnimationCurve {
-		private Keyframe[] m_Keys;
+		[SerializeField] private Keyframe[] m_Keys;
 
 		public AnimationCurve() {
 			m_Keys = new Keyframe[0];
