@@ -42,7 +42,7 @@ public class BuildInfo : MonoBehaviour
 				string csv = strs[i] + ";" + ( i + 1 < strs.Length ? strs[i + 1] : string.Empty );
 				i++;
 				// No padding follows the last pair, so the final "\n" is not indented.
-				r += csv + ( i < strs.Length ? "\n".PadRight( 26, ' ' ) : string.Empty );
+				r += csv + ( i + 1 < strs.Length ? "\n".PadRight( 26, ' ' ) : string.Empty );
 			}
 		}
 		r += "\n";

@@ -124,10 +124,10 @@ public class HelpersTests : EngineTest
 
 		var info = new GameObject("Build").AddComponent<BuildInfo>();
 		info.version = "1.2";
-		info.compileFlags = "A;B;C";
+		info.compileFlags = "A;B;C;D";
 		string pad = "\n".PadRight(26);
 		Assert.StartsWith("UNIVERSE_BUILD_VERSION : 1.2\n", info.GetBuildInfoString());
-		Assert.EndsWith(": UNITY_STANDALONE_WIN" + pad + "A;B" + pad + "C;\n", info.GetBuildInfoString());
+		Assert.EndsWith(": UNITY_STANDALONE_WIN" + pad + "A;B" + pad + "C;D\n", info.GetBuildInfoString());
 		string sys = BuildInfo.GetSystemInfoString();
 		Assert.Contains("\n  deviceName            : " + Environment.MachineName + "\n", sys);
 		Assert.Contains("\n  processorCount        : " + Environment.ProcessorCount + "\n", sys);

@@ -49,6 +49,8 @@ namespace UnityEngine {
 		public Component AddComponent(Type type) {
 			if (type == typeof(Transform)) return m_Transform;
 			if (type == typeof(RectTransform)) return m_Transform is RectTransform rt ? rt : m_Transform.ReplaceWithRect();
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.m_GameObject = this;
 			Engine.InitSerializedDefaults(c);
