@@ -90,7 +90,6 @@ namespace UnityEngine {
 		/// <summary>Clears all engine state (objects, scenes, assets, time, globals) for the next run.</summary>
 		public static void Reset() {
 			foreach (var scene in SceneManager.s_Scenes.ToList()) foreach (var root in scene.m_Roots.ToList()) DestroyNow(root);
-			foreach (var op in s_Operations.ToList()) op.Step();
 			s_Coroutines.Clear();
 			s_Operations.Clear();
 			s_DestroyQueue.Clear();
@@ -196,7 +195,6 @@ namespace UnityEngine {
 			if (co.m_Waiting == null && Time.frameCount < co.m_ResumeFrame) return;
 			if (co.m_Waiting is AsyncOperation op && !op.isDone) return;
 			if (co.m_Waiting is Coroutine inner && !inner.m_Done) return;
-			if (co.m_Waiting is CustomYieldInstruction custom && custom.keepWaiting) return;
 			co.m_Waiting = null;
 			while (co.m_Stack.Count > 0) {
 				var top = co.m_Stack.Peek();
@@ -385,12 +383,5 @@ namespace UnityEngine {
 			foreach (var f in SerializedFields(type)) f.SetValue(clone, CloneValue(f.GetValue(v), map, false, depth + 1));
 			return clone;
 		}
-	}
-
-	public abstract class CustomYieldInstruction : IEnumerator {
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public void Reset() { }
 	}
 }

@@ -35,27 +35,6 @@ namespace UnityEngine {
 		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
 		public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
 
-		public float this[int index] {
-			get {
-				switch (index) {
-					case 0: return r;
-					case 1: return g;
-					case 2: return b;
-					case 3: return a;
-					default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: r = value; break;
-					case 1: g = value; break;
-					case 2: b = value; break;
-					case 3: a = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-				}
-			}
-		}
-
 		/// <summary>
 		/// Interpolates every channel including alpha; t is clamped to 0..1.
 		/// </summary>
@@ -110,27 +89,6 @@ namespace UnityEngine {
 			this.g = g;
 			this.b = b;
 			this.a = a;
-		}
-
-		public byte this[int index] {
-			get {
-				switch (index) {
-					case 0: return r;
-					case 1: return g;
-					case 2: return b;
-					case 3: return a;
-					default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: r = value; break;
-					case 1: g = value; break;
-					case 2: b = value; break;
-					case 3: a = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-				}
-			}
 		}
 
 		/// <summary>
