@@ -32,7 +32,6 @@ namespace UnityEngine {
 			s_Assets[path] = so;
 			return so;
 		}
-		public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 		public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(() => Load(path, type));
 		public static void UnloadAsset(Object assetToUnload) { }
@@ -49,7 +48,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
 		internal Object m_Result;
 		internal AsyncOperationStatus m_Status;
 		internal bool m_Done, m_Released;
-		internal Exception m_Exception;
 		internal event Action m_Completed;
 
 		internal AddressablesOperation(object key, Type type) { m_Key = key; m_Type = type; Engine.s_Operations.Add(this); }
@@ -64,7 +62,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
 				m_Status = AsyncOperationStatus.Succeeded;
 			} else {
 				m_Status = AsyncOperationStatus.Failed;
-				m_Exception = new InvalidKeyException(m_Key, m_Type);
 			}
 			var handlers = m_Completed;
 			m_Completed = null;
@@ -76,11 +73,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
 		internal readonly AddressablesOperation m_Op;
 		internal AsyncOperationHandle(AddressablesOperation op) { m_Op = op; }
 		public bool IsValid() => m_Op != null && !m_Op.m_Released;
-		public bool IsDone => Op.m_Done;
 		public AsyncOperationStatus Status => Op.m_Status;
 		public object Result => Op.m_Result;
-		public float PercentComplete => Op.m_Done ? 1f : 0f;
-		public Exception OperationException => Op.m_Exception;
 		public object WaitForCompletion() { Op.Finish(); return Op.m_Result; }
 		public event Action<AsyncOperationHandle> Completed {
 			add { var self = this; if (Op.m_Done) value(self); else Op.m_Completed += () => value(self); }
@@ -92,32 +86,14 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
 		public override int GetHashCode() => m_Op?.GetHashCode() ?? 0;
 	}
 
-	public struct AsyncOperationHandle<TObject> : IEquatable<AsyncOperationHandle<TObject>> {
+	public struct AsyncOperationHandle<TObject> {
 		readonly AsyncOperationHandle m_Handle;
 		internal AsyncOperationHandle(AddressablesOperation op) { m_Handle = new AsyncOperationHandle(op); }
-		public bool IsValid() => m_Handle.IsValid();
-		public bool IsDone => m_Handle.IsDone;
-		public AsyncOperationStatus Status => m_Handle.Status;
-		public TObject Result => (TObject)m_Handle.Result;
-		public float PercentComplete => m_Handle.PercentComplete;
-		public Exception OperationException => m_Handle.OperationException;
-		public TObject WaitForCompletion() => (TObject)m_Handle.WaitForCompletion();
-		public event Action<AsyncOperationHandle<TObject>> Completed {
-			add { var self = this; m_Handle.Completed += _ => value(self); }
-			remove { }
-		}
 		public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => handle.m_Handle;
-		public bool Equals(AsyncOperationHandle<TObject> other) => m_Handle.Equals(other.m_Handle);
-		public override bool Equals(object obj) => obj is AsyncOperationHandle<TObject> h && Equals(h);
-		public override int GetHashCode() => m_Handle.GetHashCode();
 	}
 }
 
 namespace UnityEngine.AddressableAssets {
-	public class InvalidKeyException : Exception {
-		public InvalidKeyException(object key, Type type) : base($"No Location found for Key={key}, Type={type}") { }
-	}
-
 	public static class Addressables {
 		internal static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>();
 		internal static void ResetState() => s_Assets.Clear();
@@ -127,6 +103,5 @@ namespace UnityEngine.AddressableAssets {
 			if (!handle.IsValid()) return;
 			handle.m_Op.m_Released = true;
 		}
-		public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => Release((AsyncOperationHandle)handle);
 	}
 }

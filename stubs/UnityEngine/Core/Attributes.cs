@@ -46,21 +46,13 @@ namespace UnityEngine {
 		public int order { get; set; }
 	}
 
-	public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
-
 	[AttributeUsage(AttributeTargets.Method)]
-	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute {
-		public RuntimeInitializeLoadType loadType { get; }
-		public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
-		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
-	}
+	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
 
 	public interface ISerializationCallbackReceiver {
 		void OnBeforeSerialize();
 		void OnAfterDeserialize();
 	}
 
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+	public enum ThreadPriority { Low = 0, Normal = 2 }
 }

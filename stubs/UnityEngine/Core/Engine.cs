@@ -12,16 +12,12 @@ namespace UnityEngine {
 	public static class Time {
 		static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 		public static float deltaTime { get; internal set; }
-		public static float unscaledDeltaTime { get; internal set; }
 		public static float time { get; internal set; }
-		public static float unscaledTime { get; internal set; }
 		public static int frameCount { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
-		public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
 		internal static void ResetState() {
-			deltaTime = unscaledDeltaTime = time = unscaledTime = 0f;
+			deltaTime = time = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 		}
@@ -52,10 +48,8 @@ namespace UnityEngine {
 
 		public static void RunFrame(float deltaTime = 1f / 60f) {
 			var watch = Stopwatch.StartNew();
-			Time.unscaledDeltaTime = deltaTime;
 			Time.deltaTime = deltaTime * Time.timeScale;
 			Time.time += Time.deltaTime;
-			Time.unscaledTime += deltaTime;
 			Time.frameCount++;
 
 			for (int pass = 0; pass < 8; pass++) {
@@ -104,7 +98,7 @@ namespace UnityEngine {
 
 		internal static List<Behaviour> SceneBehaviours() {
 			var list = new List<Behaviour>();
-			foreach (var scene in SceneManager.AllScenes()) {
+			foreach (var scene in SceneManager.s_Scenes.ToList()) {
 				if (!scene.m_Loaded) continue;
 				foreach (var root in scene.m_Roots.ToList()) CollectBehaviours(root, list);
 			}
@@ -118,7 +112,7 @@ namespace UnityEngine {
 
 		internal static IEnumerable<Object> FindInScenes(Type type, bool includeInactive) {
 			var result = new List<Object>();
-			foreach (var scene in SceneManager.AllScenes()) {
+			foreach (var scene in SceneManager.s_Scenes.ToList()) {
 				if (!scene.m_Loaded) continue;
 				foreach (var root in scene.m_Roots) Find(root, type, includeInactive, result);
 			}
@@ -297,7 +291,7 @@ namespace UnityEngine {
 			? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
 		// Instantiate: clones the whole hierarchy and its components' serialised fields.
-		internal static Object Clone(Object original, Transform parent, bool worldPositionStays, bool hasPose = false, Vector3 pos = default, Quaternion rot = default) {
+		internal static Object Clone(Object original, Transform parent) {
 			if (original is null || original.m_Destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcGo == null) {
@@ -316,9 +310,7 @@ namespace UnityEngine {
 				target?.m_Roots.Remove(clone);
 				t.m_Parent = parent;
 				parent.m_Children.Add(t);
-				if (worldPositionStays) { t.position = srcGo.transform.position; t.rotation = srcGo.transform.rotation; }
 			}
-			if (hasPose) { t.position = pos; t.rotation = rot; }
 			if (clone.CanReceiveMessages && clone.activeInHierarchy) PropagateActive(clone, true);
 			return original is GameObject ? clone : map[original];
 		}

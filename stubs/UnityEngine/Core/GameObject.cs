@@ -25,11 +25,9 @@ namespace UnityEngine {
 		}
 
 		public Transform transform => m_Transform;
-		public GameObject gameObject => this;
 		public Scene scene => new Scene(m_Scene);
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public bool CompareTag(string tag) => this.tag == tag;
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy => m_ActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy);
@@ -62,10 +60,7 @@ namespace UnityEngine {
 		static bool Fits<T>(Component c) => !c.m_Destroyed && c is T;
 		public T GetComponent<T>() { foreach (var c in m_Components) if (Fits<T>(c)) return (T)(object)c; return default; }
 		public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => m_Components.Where(Fits<T>).Cast<T>().ToArray();
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			var list = new List<T>();
 			GetComponentsInChildren(includeInactive, list);
@@ -89,14 +84,6 @@ namespace UnityEngine {
 			}
 			return default;
 		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-			var list = new List<T>();
-			for (var t = m_Transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-			return list.ToArray();
-		}
-
-		public static GameObject Find(string name) => Engine.FindInScenes(typeof(Transform), false).Cast<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
 
 		internal void MoveToScene(SceneData scene) {
 			m_Scene?.m_Roots.Remove(this);

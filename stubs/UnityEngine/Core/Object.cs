@@ -21,7 +21,6 @@ namespace UnityEngine {
 		public string name { get => GetName(); set => SetName(value); }
 		internal virtual string GetName() => m_Name;
 		internal virtual void SetName(string value) { m_Name = value ?? ""; }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() => m_InstanceID;
 		internal static IEnumerable<Object> AllLive() => s_Live.Values.ToList();
@@ -57,26 +56,12 @@ namespace UnityEngine {
 			if (IsNull(obj)) return;
 			Engine.DestroyNow(obj);
 		}
-		public static void DontDestroyOnLoad(Object target) {
-			var go = target as GameObject ?? (target as Component)?.gameObject;
-			if (go != null) go.transform.root.gameObject.MoveToScene(SceneManagement.SceneManager.DontDestroyScene());
-		}
 
-		public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
-			var clone = (T)Engine.Clone(original, parent, false, true, position, rotation);
-			return clone;
-		}
-		public static Object Instantiate(Object original) => Engine.Clone(original, null, false);
+		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
 
 		public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.FindInScenes(typeof(T), includeInactive).Cast<T>().ToArray();
-		public static Object[] FindObjectsOfType(Type type) => Engine.FindInScenes(type, false).ToArray();
 	}
 
 	public class ScriptableObject : Object {
@@ -97,20 +82,11 @@ namespace UnityEngine {
 		public Transform transform => m_GameObject?.transform;
 		internal override string GetName() => m_GameObject != null ? m_GameObject.name : base.GetName();
 		internal override void SetName(string value) { if (m_GameObject != null) m_GameObject.name = value; else base.SetName(value); }
-		public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
 		public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-		public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-		public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
-		public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-		public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(false, results);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
 		public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
 	}
 
 	public class Behaviour : Component {
@@ -145,7 +121,6 @@ namespace UnityEngine {
 	}
 
 	public class MonoBehaviour : Behaviour {
-		public bool useGUILayout { get; set; } = true;
 
 		public Coroutine StartCoroutine(IEnumerator routine) {
 			if (routine == null) throw new NullReferenceException("routine is null");
@@ -155,12 +130,5 @@ namespace UnityEngine {
 			return co;
 		}
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_Done = true; }
-		public void StopCoroutine(IEnumerator routine) {
-			foreach (var co in Engine.s_Coroutines) if (co.m_Owner == (object)this && co.m_Stack.Contains(routine)) co.m_Done = true;
-		}
-		public void StopAllCoroutines() {
-			foreach (var co in Engine.s_Coroutines) if (ReferenceEquals(co.m_Owner, this)) co.m_Done = true;
-		}
-		public static void print(object message) => Debug.Log(message);
 	}
 }

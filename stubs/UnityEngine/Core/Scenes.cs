@@ -16,7 +16,6 @@ namespace UnityEngine {
 		public float progress => m_Progress;
 		public bool isDone => m_Done;
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		public event Action<AsyncOperation> completed {
 			add { if (m_Done) value?.Invoke(this); else m_Completed += value; }
 			remove { m_Completed -= value; }
@@ -50,7 +49,7 @@ namespace UnityEngine.SceneManagement {
 	}
 
 	public enum LoadSceneMode { Single = 0, Additive = 1 }
-	public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
+	public enum LocalPhysicsMode { None = 0 }
 	[Flags] public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
 	public struct LoadSceneParameters {
@@ -64,15 +63,13 @@ namespace UnityEngine.SceneManagement {
 		internal Scene(SceneData data) { m_Data = data; }
 
 		public int handle => m_Data?.m_Handle ?? 0;
-		public bool IsValid() => m_Data != null && (SceneManager.s_Scenes.Contains(m_Data) || m_Data == SceneManager.s_DontDestroy);
+		public bool IsValid() => m_Data != null && SceneManager.s_Scenes.Contains(m_Data);
 		public bool isLoaded => IsValid() && m_Data.m_Loaded;
 		public string name => m_Data?.m_Name;
 		public string path => m_Data?.m_Path;
 		public int buildIndex => m_Data?.m_BuildIndex ?? -1;
 		public bool isDirty => false;
-		public int rootCount => IsValid() ? m_Data.m_Roots.Count : 0;
 		public GameObject[] GetRootGameObjects() => IsValid() ? m_Data.m_Roots.ToArray() : Array.Empty<GameObject>();
-		public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 
 		public bool Equals(Scene other) => m_Data == other.m_Data;
 		public override bool Equals(object obj) => obj is Scene s && Equals(s);
@@ -83,13 +80,11 @@ namespace UnityEngine.SceneManagement {
 
 	public static class SceneUtility {
 		public static string GetScenePathByBuildIndex(int buildIndex) => buildIndex >= 0 && buildIndex < SceneManager.s_Build.Count ? SceneManager.s_Build[buildIndex].path : "";
-		public static int GetBuildIndexByScenePath(string scenePath) => SceneManager.s_Build.FindIndex(b => string.Equals(b.path, scenePath, StringComparison.OrdinalIgnoreCase));
 	}
 
 	public static class SceneManager {
 		internal static readonly List<(string path, Action build)> s_Build = new List<(string, Action)>();
 		internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
-		internal static SceneData s_DontDestroy;
 		static SceneData s_Active;
 		static readonly Stack<SceneData> s_Building = new Stack<SceneData>();
 
@@ -99,7 +94,6 @@ namespace UnityEngine.SceneManagement {
 			s_Build.Clear();
 			s_Scenes.Clear();
 			s_Building.Clear();
-			s_DontDestroy = null;
 			s_Active = new SceneData("", "", -1) { m_Loaded = true };
 			s_Scenes.Add(s_Active);
 		}
@@ -109,22 +103,12 @@ namespace UnityEngine.SceneManagement {
 			return s_Build.Count - 1;
 		}
 		internal static SceneData SceneForNewObjects() => s_Building.Count > 0 ? s_Building.Peek() : s_Active;
-		internal static SceneData DontDestroyScene() => s_DontDestroy ??= new SceneData("", "DontDestroyOnLoad", -1) { m_Loaded = true };
-		internal static IEnumerable<SceneData> AllScenes() => s_DontDestroy == null ? s_Scenes.ToList() : s_Scenes.Append(s_DontDestroy).ToList();
 
 		public static int sceneCount => s_Scenes.Count;
 		public static int sceneCountInBuildSettings => s_Build.Count;
 		public static Scene GetSceneAt(int index) => new Scene(s_Scenes[index]);
-		public static Scene GetActiveScene() => new Scene(s_Active);
-		public static bool SetActiveScene(Scene scene) {
-			var data = s_Scenes.FirstOrDefault(s => new Scene(s) == scene);
-			if (data == null || !data.m_Loaded) return false;
-			s_Active = data;
-			return true;
-		}
 		public static Scene GetSceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(s => Matches(s.m_Path, name)));
 		public static Scene GetSceneByPath(string scenePath) => new Scene(s_Scenes.FirstOrDefault(s => string.Equals(s.m_Path, scenePath, StringComparison.OrdinalIgnoreCase)));
-		public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(s_Scenes.FirstOrDefault(s => s.m_BuildIndex == buildIndex && buildIndex >= 0));
 
 		// A scene is named by its path, its path without extension or "Assets/", or its file name.
 		static bool Matches(string path, string nameOrPath) {
@@ -140,7 +124,6 @@ namespace UnityEngine.SceneManagement {
 		}
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadScene(BuildIndexOf(sceneName), new LoadSceneParameters(mode));
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadScene(sceneBuildIndex, new LoadSceneParameters(mode));
 		public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) => LoadScene(BuildIndexOf(sceneName), parameters);
 		public static Scene LoadScene(int sceneBuildIndex, LoadSceneParameters parameters) {
 			if (sceneBuildIndex < 0 || sceneBuildIndex >= s_Build.Count) return default;
@@ -150,15 +133,11 @@ namespace UnityEngine.SceneManagement {
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(BuildIndexOf(sceneName), new LoadSceneParameters(mode));
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, new LoadSceneParameters(mode));
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(BuildIndexOf(sceneName), parameters);
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) {
 			if (sceneBuildIndex < 0 || sceneBuildIndex >= s_Build.Count) return null;
 			return new SceneLoadOperation(Begin(sceneBuildIndex), parameters.loadSceneMode);
 		}
 
-		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
 		public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
 		public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) {
 			var data = s_Scenes.FirstOrDefault(s => new Scene(s) == scene);

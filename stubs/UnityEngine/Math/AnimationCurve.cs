@@ -70,10 +70,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public int length { get { return m_Keys.Length; } }
-
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
-
 		/// <summary>
 		/// Value at time: Hermite interpolation between the two keys around it, using the left
 		/// key's outTangent and the right key's inTangent; an infinite tangent makes the segment a
@@ -104,53 +100,6 @@ namespace UnityEngine {
 		}
 
 		/// <summary>
-		/// Adds a key with smooth tangents (the average slope to its neighbours) and returns its
-		/// index, or -1 when a key already exists at that time.
-		/// </summary>
-		public int AddKey(float time, float value) {
-			int index = AddKey(new Keyframe(time, value));
-			if (index < 0) return index;
-			float slope = 0f;
-			int n = m_Keys.Length;
-			if (n > 1) {
-				if (index == 0) {
-					slope = Slope(m_Keys[0], m_Keys[1]);
-				} else if (index == n - 1) {
-					slope = Slope(m_Keys[n - 2], m_Keys[n - 1]);
-				} else {
-					slope = 0.5f * (Slope(m_Keys[index - 1], m_Keys[index]) + Slope(m_Keys[index], m_Keys[index + 1]));
-				}
-			}
-			m_Keys[index].inTangent = slope;
-			m_Keys[index].outTangent = slope;
-			return index;
-		}
-
-		/// <summary>
-		/// Inserts the key in time order and returns its index, or -1 when a key already exists at
-		/// that time.
-		/// </summary>
-		public int AddKey(Keyframe key) {
-			int index = 0;
-			while (index < m_Keys.Length && m_Keys[index].time < key.time) index++;
-			if (index < m_Keys.Length && m_Keys[index].time == key.time) return -1;
-			var grown = new Keyframe[m_Keys.Length + 1];
-			Array.Copy(m_Keys, 0, grown, 0, index);
-			grown[index] = key;
-			Array.Copy(m_Keys, index, grown, index + 1, m_Keys.Length - index);
-			m_Keys = grown;
-			return index;
-		}
-
-		public void RemoveKey(int index) {
-			if (index < 0 || index >= m_Keys.Length) throw new ArgumentException("Index out of bounds.");
-			var shrunk = new Keyframe[m_Keys.Length - 1];
-			Array.Copy(m_Keys, 0, shrunk, 0, index);
-			Array.Copy(m_Keys, index + 1, shrunk, index, m_Keys.Length - index - 1);
-			m_Keys = shrunk;
-		}
-
-		/// <summary>
 		/// Straight line from (timeStart, valueStart) to (timeEnd, valueEnd).
 		/// </summary>
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
@@ -169,15 +118,6 @@ namespace UnityEngine {
 				return new AnimationCurve(new Keyframe(timeStart, valueStart));
 			}
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-		}
-
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value) {
-			return Linear(timeStart, value, timeEnd, value);
-		}
-
-		private static float Slope(Keyframe a, Keyframe b) {
-			float dx = b.time - a.time;
-			return dx == 0f ? 0f : (b.value - a.value) / dx;
 		}
 	}
 }

@@ -18,22 +18,11 @@ namespace UnityEngine {
 			this.a = a;
 		}
 
-		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
-
 		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
 		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
 		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
 		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
-		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-		public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
 
 		/// <summary>
 		/// Interpolates every channel including alpha; t is clamped to 0..1.
@@ -45,13 +34,6 @@ namespace UnityEngine {
 		public static Color LerpUnclamped(Color a, Color b, float t) {
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		}
-
-		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-		public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-		public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
 
 		/// <summary>
 		/// Approximate equality, as for Vector4.
@@ -91,31 +73,8 @@ namespace UnityEngine {
 			this.a = a;
 		}
 
-		/// <summary>
-		/// Each channel is clamped to 0..1, scaled by 255 and rounded (halves to even).
-		/// </summary>
-		public static implicit operator Color32(Color c) {
-			return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-		}
-
 		public static implicit operator Color(Color32 c) {
 			return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		}
-
-		public static Color32 Lerp(Color32 a, Color32 b, float t) {
-			return LerpUnclamped(a, b, Mathf.Clamp01(t));
-		}
-
-		public static Color32 LerpUnclamped(Color32 a, Color32 b, float t) {
-			return new Color32(
-				(byte)(a.r + (b.r - a.r) * t),
-				(byte)(a.g + (b.g - a.g) * t),
-				(byte)(a.b + (b.b - a.b) * t),
-				(byte)(a.a + (b.a - a.a) * t));
-		}
-
-		private static byte ToByte(float f) {
-			return (byte)Mathf.Round(Mathf.Clamp01(f) * 255f);
 		}
 
 		public override string ToString() { return ToString(null, null); }

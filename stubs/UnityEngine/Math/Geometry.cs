@@ -33,53 +33,12 @@ namespace UnityEngine {
 			SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
 		}
 
-		public void Encapsulate(Bounds bounds) {
-			Encapsulate(bounds.center - bounds.extents);
-			Encapsulate(bounds.center + bounds.extents);
-		}
-
-		/// <summary>
-		/// Grows the size by amount along every axis (the extents by half of it).
-		/// </summary>
-		public void Expand(float amount) {
-			amount *= 0.5f;
-			m_Extents += new Vector3(amount, amount, amount);
-		}
-
 		public void Expand(Vector3 amount) {
 			m_Extents += amount * 0.5f;
 		}
 
-		/// <summary>
-		/// True when the point is inside or on the surface of the box.
-		/// </summary>
-		public bool Contains(Vector3 point) {
-			Vector3 lo = min;
-			Vector3 hi = max;
-			return point.x >= lo.x && point.x <= hi.x &&
-			       point.y >= lo.y && point.y <= hi.y &&
-			       point.z >= lo.z && point.z <= hi.z;
-		}
-
-		/// <summary>
-		/// True when the boxes overlap or touch.
-		/// </summary>
-		public bool Intersects(Bounds bounds) {
-			Vector3 lo = min;
-			Vector3 hi = max;
-			Vector3 bLo = bounds.min;
-			Vector3 bHi = bounds.max;
-			return lo.x <= bHi.x && hi.x >= bLo.x &&
-			       lo.y <= bHi.y && hi.y >= bLo.y &&
-			       lo.z <= bHi.z && hi.z >= bLo.z;
-		}
-
 		public Vector3 ClosestPoint(Vector3 point) {
 			return Vector3.Max(min, Vector3.Min(max, point));
-		}
-
-		public float SqrDistance(Vector3 point) {
-			return (ClosestPoint(point) - point).sqrMagnitude;
 		}
 
 		public static bool operator ==(Bounds lhs, Bounds rhs) {
@@ -119,87 +78,10 @@ namespace UnityEngine {
 			m_Height = height;
 		}
 
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-		public Rect(Rect source) : this(source.m_XMin, source.m_YMin, source.m_Width, source.m_Height) { }
-
-		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) {
-			return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-		}
-
 		public float x { get { return m_XMin; } set { m_XMin = value; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
 		public float width { get { return m_Width; } set { m_Width = value; } }
 		public float height { get { return m_Height; } set { m_Height = value; } }
-
-		public Vector2 position {
-			get { return new Vector2(m_XMin, m_YMin); }
-			set { m_XMin = value.x; m_YMin = value.y; }
-		}
-
-		public Vector2 size {
-			get { return new Vector2(m_Width, m_Height); }
-			set { m_Width = value.x; m_Height = value.y; }
-		}
-
-		public Vector2 center {
-			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-		}
-
-		// Setting a min or max edge moves only that edge.
-		public float xMin {
-			get { return m_XMin; }
-			set { float oldXMax = xMax; m_XMin = value; m_Width = oldXMax - m_XMin; }
-		}
-
-		public float yMin {
-			get { return m_YMin; }
-			set { float oldYMax = yMax; m_YMin = value; m_Height = oldYMax - m_YMin; }
-		}
-
-		public float xMax {
-			get { return m_XMin + m_Width; }
-			set { m_Width = value - m_XMin; }
-		}
-
-		public float yMax {
-			get { return m_YMin + m_Height; }
-			set { m_Height = value - m_YMin; }
-		}
-
-		public Vector2 min {
-			get { return new Vector2(xMin, yMin); }
-			set { xMin = value.x; yMin = value.y; }
-		}
-
-		public Vector2 max {
-			get { return new Vector2(xMax, yMax); }
-			set { xMax = value.x; yMax = value.y; }
-		}
-
-		public void Set(float x, float y, float width, float height) {
-			m_XMin = x;
-			m_YMin = y;
-			m_Width = width;
-			m_Height = height;
-		}
-
-		/// <summary>
-		/// True for points on the min edges and inside, false on the max edges.
-		/// </summary>
-		public bool Contains(Vector2 point) {
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public bool Contains(Vector3 point) {
-			return Contains(new Vector2(point.x, point.y));
-		}
-
-		public bool Overlaps(Rect other) {
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-		}
 
 		public static bool operator ==(Rect lhs, Rect rhs) {
 			return lhs.m_XMin == rhs.m_XMin && lhs.m_YMin == rhs.m_YMin && lhs.m_Width == rhs.m_Width && lhs.m_Height == rhs.m_Height;

@@ -97,22 +97,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public bool isIdentity { get { return Equals(identity); } }
-
-		public Matrix4x4 transpose {
-			get {
-				var t = new Matrix4x4();
-				for (int r = 0; r < 4; r++) {
-					for (int c = 0; c < 4; c++) {
-						t[c, r] = this[r, c];
-					}
-				}
-				return t;
-			}
-		}
-
-		public float determinant { get { return ToNumerics(this).GetDeterminant(); } }
-
 		/// <summary>
 		/// The inverse matrix; a singular matrix gives the zero matrix, as in Unity.
 		/// </summary>
@@ -130,17 +114,6 @@ namespace UnityEngine {
 			return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 		}
 
-		public Vector4 GetRow(int index) {
-			return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-		}
-
-		public void SetColumn(int index, Vector4 column) {
-			this[0, index] = column.x;
-			this[1, index] = column.y;
-			this[2, index] = column.z;
-			this[3, index] = column.w;
-		}
-
 		public void SetRow(int index, Vector4 row) {
 			this[index, 0] = row.x;
 			this[index, 1] = row.y;
@@ -148,34 +121,11 @@ namespace UnityEngine {
 			this[index, 3] = row.w;
 		}
 
-		/// <summary>
-		/// Transforms a position, including the projective divide by w.
-		/// </summary>
-		public Vector3 MultiplyPoint(Vector3 point) {
-			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			w = 1f / w;
-			return new Vector3(x * w, y * w, z * w);
-		}
-
 		public Vector3 MultiplyPoint3x4(Vector3 point) {
 			return new Vector3(
 				m00 * point.x + m01 * point.y + m02 * point.z + m03,
 				m10 * point.x + m11 * point.y + m12 * point.z + m13,
 				m20 * point.x + m21 * point.y + m22 * point.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 vector) {
-			return new Vector3(
-				m00 * vector.x + m01 * vector.y + m02 * vector.z,
-				m10 * vector.x + m11 * vector.y + m12 * vector.z,
-				m20 * vector.x + m21 * vector.y + m22 * vector.z);
-		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) {
-			this = TRS(pos, q, s);
 		}
 
 		/// <summary>
@@ -203,12 +153,6 @@ namespace UnityEngine {
 			return m;
 		}
 
-		public static Matrix4x4 Translate(Vector3 vector) { return TRS(vector, Quaternion.identity, Vector3.one); }
-		public static Matrix4x4 Rotate(Quaternion q) { return TRS(Vector3.zero, q, Vector3.one); }
-		public static Matrix4x4 Scale(Vector3 vector) { return TRS(Vector3.zero, Quaternion.identity, vector); }
-		public static Matrix4x4 Inverse(Matrix4x4 m) { return m.inverse; }
-		public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
-
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs) {
 			var res = new Matrix4x4();
 			for (int r = 0; r < 4; r++) {
@@ -217,14 +161,6 @@ namespace UnityEngine {
 				}
 			}
 			return res;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector) {
-			return new Vector4(
-				lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w,
-				lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w,
-				lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w,
-				lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
 		}
 
 		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) {

@@ -22,42 +22,6 @@ namespace UnityEngine {
 
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
-		/// <summary>
-		/// Euler angles in degrees, each in 0..360 (tiny negatives are kept, as in Unity); at gimbal lock (x = +-90) z is 0 and y holds the
-		/// whole turn about the vertical.
-		/// </summary>
-		public Vector3 eulerAngles {
-			get { return ToEulerDegrees(Normalize(this)); }
-			set { this = Euler(value); }
-		}
-
-		public Quaternion normalized { get { return Normalize(this); } }
-
-		public void Set(float newX, float newY, float newZ, float newW) {
-			x = newX;
-			y = newY;
-			z = newZ;
-			w = newW;
-		}
-
-		public void Normalize() {
-			this = Normalize(this);
-		}
-
-		public void ToAngleAxis(out float angle, out Vector3 axis) {
-			Quaternion q = Normalize(this);
-			if (q.w < 0f) {
-				q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			}
-			angle = 2f * (float)Math.Acos(Math.Min(1f, q.w)) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(Math.Max(0f, 1f - q.w * q.w));
-			if (s > 0.00001f) {
-				axis = new Vector3(q.x / s, q.y / s, q.z / s);
-			} else {
-				axis = Vector3.right;
-			}
-		}
-
 		public static Quaternion Normalize(Quaternion q) {
 			float mag = (float)Math.Sqrt(Dot(q, q));
 			if (mag < Mathf.Epsilon) {
@@ -195,29 +159,6 @@ namespace UnityEngine {
 		}
 
 		/// <summary>
-		/// Spherical interpolation along the shorter way; t is clamped to 0..1.
-		/// </summary>
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) {
-			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-		}
-
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t) {
-			float dot = Dot(a, b);
-			if (dot < 0f) {
-				dot = -dot;
-				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-			}
-			if (dot < 0.95f) {
-				double angle = Math.Acos(dot);
-				double sinInv = 1.0 / Math.Sin(angle);
-				float wa = (float)(Math.Sin(angle * (1.0 - t)) * sinInv);
-				float wb = (float)(Math.Sin(angle * t) * sinInv);
-				return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-			}
-			return LerpUnclamped(a, b, t);
-		}
-
-		/// <summary>
 		/// Component-wise interpolation along the shorter way, normalised; t is clamped to 0..1.
 		/// </summary>
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) {
@@ -233,22 +174,6 @@ namespace UnityEngine {
 				a.y + t * (b.y - a.y),
 				a.z + t * (b.z - a.z),
 				a.w + t * (b.w - a.w)));
-		}
-
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-			float angle = Angle(from, to);
-			if (angle == 0f) {
-				return to;
-			}
-			return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-		}
-
-		/// <summary>
-		/// Angle in degrees between two rotations, 0..180.
-		/// </summary>
-		public static float Angle(Quaternion a, Quaternion b) {
-			float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
 		}
 
 		public static Quaternion operator *(Quaternion lhs, Quaternion rhs) {
@@ -286,37 +211,6 @@ namespace UnityEngine {
 		}
 
 		public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
-
-		// Euler angles (degrees, 0..360) of a unit quaternion, from its rotation matrix R = Ry * Rx * Rz.
-		private static Vector3 ToEulerDegrees(Quaternion q) {
-			double x = q.x, y = q.y, z = q.z, w = q.w;
-			double m12 = 2.0 * (y * z - w * x);
-			double ex, ey, ez;
-			if (Math.Abs(m12) < 0.9999995) {
-				ex = Math.Asin(-m12);
-				ey = Math.Atan2(2.0 * (x * z + w * y), 1.0 - 2.0 * (x * x + y * y));
-				ez = Math.Atan2(2.0 * (x * y + w * z), 1.0 - 2.0 * (x * x + z * z));
-			} else {
-				ex = m12 < 0.0 ? Math.PI * 0.5 : -Math.PI * 0.5;
-				ey = Math.Atan2(-2.0 * (x * z - w * y), 1.0 - 2.0 * (y * y + z * z));
-				ez = 0.0;
-			}
-			return new Vector3(WrapDegrees(ex), WrapDegrees(ey), WrapDegrees(ez));
-		}
-
-		// Degrees in 0..360 as Unity gives them: values just below 0 (within 0.0001 rad) stay negative
-		// rather than becoming nearly 360.
-		private static float WrapDegrees(double radians) {
-			const float negativeFlip = -0.0001f * Mathf.Rad2Deg;
-			const float positiveFlip = 360f + negativeFlip;
-			float deg = (float)(radians * (180.0 / Math.PI));
-			if (deg < negativeFlip) {
-				deg += 360f;
-			} else if (deg > positiveFlip) {
-				deg -= 360f;
-			}
-			return deg + 0f;
-		}
 
 		public override bool Equals(object other) { return other is Quaternion && Equals((Quaternion)other); }
 		public bool Equals(Quaternion other) { return x == other.x && y == other.y && z == other.z && w == other.w; }

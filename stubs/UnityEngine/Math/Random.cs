@@ -48,22 +48,6 @@ namespace UnityEngine {
 		}
 
 		/// <summary>
-		/// Random int from minInclusive up to but excluding maxExclusive; equal bounds give min, and
-		/// reversed bounds give a value in (max, min].
-		/// </summary>
-		public static int Range(int minInclusive, int maxExclusive) {
-			if (minInclusive < maxExclusive) {
-				uint dif = (uint)((long)maxExclusive - minInclusive);
-				return (int)(minInclusive + (long)(NextUInt() % dif));
-			}
-			if (minInclusive > maxExclusive) {
-				uint dif = (uint)((long)minInclusive - maxExclusive);
-				return (int)(minInclusive - (long)(NextUInt() % dif));
-			}
-			return minInclusive;
-		}
-
-		/// <summary>
 		/// Uniformly distributed point inside or on the circle of radius 1.
 		/// </summary>
 		public static Vector2 insideUnitCircle {
@@ -71,28 +55,6 @@ namespace UnityEngine {
 				float theta = Range(0f, 2f * Mathf.PI);
 				float radius = (float)Math.Sqrt(Range(0f, 1f));
 				return new Vector2(radius * (float)Math.Cos(theta), radius * (float)Math.Sin(theta));
-			}
-		}
-
-		/// <summary>
-		/// Uniformly distributed point on the sphere of radius 1.
-		/// </summary>
-		public static Vector3 onUnitSphere {
-			get {
-				float z = Range(-1f, 1f);
-				float a = Range(0f, 2f * Mathf.PI);
-				float r = (float)Math.Sqrt(Math.Max(0f, 1f - z * z));
-				return new Vector3(r * (float)Math.Cos(a), r * (float)Math.Sin(a), z);
-			}
-		}
-
-		/// <summary>
-		/// Uniformly distributed point inside or on the sphere of radius 1.
-		/// </summary>
-		public static Vector3 insideUnitSphere {
-			get {
-				Vector3 v = onUnitSphere;
-				return v * (float)Math.Pow(NextFloat(), 1.0 / 3.0);
 			}
 		}
 	}

@@ -7,7 +7,6 @@ namespace UnityEngine {
 	[JsonObject(MemberSerialization.Fields)]
 	public struct Vector2 : IEquatable<Vector2>, IFormattable {
 		public const float kEpsilon = 0.00001f;
-		public const float kEpsilonNormalSqrt = 1e-15f;
 
 		public float x;
 		public float y;
@@ -18,16 +17,8 @@ namespace UnityEngine {
 		}
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-		public static Vector2 one { get { return new Vector2(1f, 1f); } }
-		public static Vector2 up { get { return new Vector2(0f, 1f); } }
-		public static Vector2 down { get { return new Vector2(0f, -1f); } }
-		public static Vector2 left { get { return new Vector2(-1f, 0f); } }
-		public static Vector2 right { get { return new Vector2(1f, 0f); } }
-		public static Vector2 positiveInfinity { get { return new Vector2(float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector2 negativeInfinity { get { return new Vector2(float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-		public float sqrMagnitude { get { return x * x + y * y; } }
 
 		public Vector2 normalized {
 			get {
@@ -35,11 +26,6 @@ namespace UnityEngine {
 				v.Normalize();
 				return v;
 			}
-		}
-
-		public void Set(float newX, float newY) {
-			x = newX;
-			y = newY;
 		}
 
 		public void Normalize() {
@@ -51,75 +37,7 @@ namespace UnityEngine {
 			}
 		}
 
-		public void Scale(Vector2 scale) {
-			x *= scale.x;
-			y *= scale.y;
-		}
-
-		public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-		public static float Dot(Vector2 lhs, Vector2 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y; }
-		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
-		public static float SqrMagnitude(Vector2 a) { return a.x * a.x + a.y * a.y; }
-		public static Vector2 Perpendicular(Vector2 inDirection) { return new Vector2(-inDirection.y, inDirection.x); }
-		public static Vector2 Min(Vector2 lhs, Vector2 rhs) { return new Vector2(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y)); }
-		public static Vector2 Max(Vector2 lhs, Vector2 rhs) { return new Vector2(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y)); }
-
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) {
-			t = Mathf.Clamp01(t);
-			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		}
-
-		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) {
-			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		}
-
-		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta) {
-			float dx = target.x - current.x;
-			float dy = target.y - current.y;
-			float sqDist = dx * dx + dy * dy;
-			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) {
-				return target;
-			}
-			float dist = (float)Math.Sqrt(sqDist);
-			return new Vector2(current.x + dx / dist * maxDistanceDelta, current.y + dy / dist * maxDistanceDelta);
-		}
-
-		public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal) {
-			float factor = -2f * Dot(inNormal, inDirection);
-			return new Vector2(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y);
-		}
-
-		public static float Angle(Vector2 from, Vector2 to) {
-			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < kEpsilonNormalSqrt) {
-				return 0f;
-			}
-			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-		}
-
-		public static float SignedAngle(Vector2 from, Vector2 to) {
-			float unsignedAngle = Angle(from, to);
-			float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
-			return unsignedAngle * sign;
-		}
-
-		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength) {
-			float sqrMag = vector.sqrMagnitude;
-			if (sqrMag > maxLength * maxLength) {
-				float mag = (float)Math.Sqrt(sqrMag);
-				return new Vector2(vector.x / mag * maxLength, vector.y / mag * maxLength);
-			}
-			return vector;
-		}
-
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-		public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.x / b.x, a.y / b.y); }
-		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 
 		public static bool operator ==(Vector2 lhs, Vector2 rhs) {
@@ -129,9 +47,6 @@ namespace UnityEngine {
 		}
 
 		public static bool operator !=(Vector2 lhs, Vector2 rhs) { return !(lhs == rhs); }
-
-		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 
 		public override bool Equals(object other) { return other is Vector2 && Equals((Vector2)other); }
 		public bool Equals(Vector2 other) { return x == other.x && y == other.y; }
@@ -150,7 +65,6 @@ namespace UnityEngine {
 	[JsonObject(MemberSerialization.Fields)]
 	public struct Vector3 : IEquatable<Vector3>, IFormattable {
 		public const float kEpsilon = 0.00001f;
-		public const float kEpsilonNormalSqrt = 1e-15f;
 
 		public float x;
 		public float y;
@@ -162,12 +76,6 @@ namespace UnityEngine {
 			this.z = z;
 		}
 
-		public Vector3(float x, float y) {
-			this.x = x;
-			this.y = y;
-			z = 0f;
-		}
-
 		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
@@ -176,27 +84,13 @@ namespace UnityEngine {
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
 		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-		public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { return Normalize(this); } }
 
-		public void Set(float newX, float newY, float newZ) {
-			x = newX;
-			y = newY;
-			z = newZ;
-		}
-
 		public void Normalize() {
 			this = Normalize(this);
-		}
-
-		public void Scale(Vector3 scale) {
-			x *= scale.x;
-			y *= scale.y;
-			z *= scale.z;
 		}
 
 		public static Vector3 Normalize(Vector3 value) {
@@ -208,7 +102,6 @@ namespace UnityEngine {
 		}
 
 		public static float Magnitude(Vector3 vector) { return (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z); }
-		public static float SqrMagnitude(Vector3 vector) { return vector.x * vector.x + vector.y * vector.y + vector.z * vector.z; }
 		public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
 
 		public static Vector3 Cross(Vector3 lhs, Vector3 rhs) {
@@ -268,30 +161,6 @@ namespace UnityEngine {
 			return RotateAroundAxis(aNorm, axis, angle) * lerpedMagnitude;
 		}
 
-		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
-			float dx = target.x - current.x;
-			float dy = target.y - current.y;
-			float dz = target.z - current.z;
-			float sqDist = dx * dx + dy * dy + dz * dz;
-			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) {
-				return target;
-			}
-			float dist = (float)Math.Sqrt(sqDist);
-			return new Vector3(
-				current.x + dx / dist * maxDistanceDelta,
-				current.y + dy / dist * maxDistanceDelta,
-				current.z + dz / dist * maxDistanceDelta);
-		}
-
-		public static Vector3 Project(Vector3 vector, Vector3 onNormal) {
-			float sqrMag = Dot(onNormal, onNormal);
-			if (sqrMag < Mathf.Epsilon) {
-				return zero;
-			}
-			float dot = Dot(vector, onNormal);
-			return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
-		}
-
 		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) {
 			float sqrMag = Dot(planeNormal, planeNormal);
 			if (sqrMag < Mathf.Epsilon) {
@@ -302,38 +171,6 @@ namespace UnityEngine {
 				vector.x - planeNormal.x * dot / sqrMag,
 				vector.y - planeNormal.y * dot / sqrMag,
 				vector.z - planeNormal.z * dot / sqrMag);
-		}
-
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) {
-			float factor = -2f * Dot(inNormal, inDirection);
-			return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
-		}
-
-		/// <summary>
-		/// Unsigned angle in degrees, 0 to 180; 0 if either vector is (nearly) zero.
-		/// </summary>
-		public static float Angle(Vector3 from, Vector3 to) {
-			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < kEpsilonNormalSqrt) {
-				return 0f;
-			}
-			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-		}
-
-		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) {
-			float unsignedAngle = Angle(from, to);
-			float sign = Mathf.Sign(Dot(axis, Cross(from, to)));
-			return unsignedAngle * sign;
-		}
-
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) {
-			float sqrMag = vector.sqrMagnitude;
-			if (sqrMag > maxLength * maxLength) {
-				float mag = (float)Math.Sqrt(sqrMag);
-				return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
-			}
-			return vector;
 		}
 
 		// Unit vector perpendicular to the unit vector n.
@@ -400,75 +237,13 @@ namespace UnityEngine {
 			this.w = w;
 		}
 
-		public Vector4(float x, float y, float z) : this(x, y, z, 0f) { }
-		public Vector4(float x, float y) : this(x, y, 0f, 0f) { }
-
 		public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-		public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
-		public static Vector4 positiveInfinity { get { return new Vector4(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector4 negativeInfinity { get { return new Vector4(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(Dot(this, this)); } }
 		public float sqrMagnitude { get { return Dot(this, this); } }
-		public Vector4 normalized { get { return Normalize(this); } }
-
-		public void Set(float newX, float newY, float newZ, float newW) {
-			x = newX;
-			y = newY;
-			z = newZ;
-			w = newW;
-		}
-
-		public void Normalize() {
-			this = Normalize(this);
-		}
-
-		public void Scale(Vector4 scale) {
-			x *= scale.x;
-			y *= scale.y;
-			z *= scale.z;
-			w *= scale.w;
-		}
-
-		public static Vector4 Normalize(Vector4 a) {
-			float mag = a.magnitude;
-			if (mag > kEpsilon) {
-				return a / mag;
-			}
-			return zero;
-		}
 
 		public static float Dot(Vector4 a, Vector4 b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
-		public static float Distance(Vector4 a, Vector4 b) { return (a - b).magnitude; }
-		public static float Magnitude(Vector4 a) { return a.magnitude; }
-		public static float SqrMagnitude(Vector4 a) { return Dot(a, a); }
-		public static Vector4 Scale(Vector4 a, Vector4 b) { return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w); }
-		public static Vector4 Min(Vector4 lhs, Vector4 rhs) { return new Vector4(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z), Mathf.Min(lhs.w, rhs.w)); }
-		public static Vector4 Max(Vector4 lhs, Vector4 rhs) { return new Vector4(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z), Mathf.Max(lhs.w, rhs.w)); }
-
-		public static Vector4 Lerp(Vector4 a, Vector4 b, float t) {
-			return LerpUnclamped(a, b, Mathf.Clamp01(t));
-		}
-
-		public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t) {
-			return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-		}
-
-		public static Vector4 MoveTowards(Vector4 current, Vector4 target, float maxDistanceDelta) {
-			Vector4 toVector = target - current;
-			float sqDist = toVector.sqrMagnitude;
-			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) {
-				return target;
-			}
-			return current + toVector / (float)Math.Sqrt(sqDist) * maxDistanceDelta;
-		}
-
-		public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
 		public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
-		public static Vector4 operator -(Vector4 a) { return new Vector4(-a.x, -a.y, -a.z, -a.w); }
-		public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-		public static Vector4 operator *(float d, Vector4 a) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-		public static Vector4 operator /(Vector4 a, float d) { return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d); }
 
 		public static bool operator ==(Vector4 lhs, Vector4 rhs) {
 			return (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
@@ -477,9 +252,7 @@ namespace UnityEngine {
 		public static bool operator !=(Vector4 lhs, Vector4 rhs) { return !(lhs == rhs); }
 
 		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
-		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
 		public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
-		public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
 
 		public override bool Equals(object other) { return other is Vector4 && Equals((Vector4)other); }
 		public bool Equals(Vector4 other) { return x == other.x && y == other.y && z == other.z && w == other.w; }

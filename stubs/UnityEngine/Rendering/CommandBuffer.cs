@@ -6,7 +6,6 @@ namespace UnityEngine.Rendering {
 	public enum RenderCommandType {
 		DrawMesh,
 		DrawRenderer,
-		ClearRenderTarget,
 		SetViewProjectionMatrices,
 		SetGlobalFloat,
 		SetGlobalVector
@@ -24,10 +23,6 @@ namespace UnityEngine.Rendering {
 		public MaterialPropertyBlock properties { get; internal set; }
 		public Matrix4x4 view { get; internal set; }
 		public Matrix4x4 projection { get; internal set; }
-		public bool clearDepth { get; internal set; }
-		public bool clearColor { get; internal set; }
-		public Color backgroundColor { get; internal set; }
-		public float depth { get; internal set; }
 		public int nameID { get; internal set; }
 		public float floatValue { get; internal set; }
 		public Vector4 vectorValue { get; internal set; }
@@ -44,8 +39,6 @@ namespace UnityEngine.Rendering {
 
 		// Stand-in only: the commands recorded so far, oldest first.
 		public IReadOnlyList<RenderCommand> commands { get { return m_Commands; } }
-
-		public int sizeInBytes { get { return m_Commands.Count * 64; } }
 
 		public void Clear() { m_Commands.Clear(); }
 		public void Release() { m_Commands.Clear(); }
@@ -76,31 +69,9 @@ namespace UnityEngine.Rendering {
 			});
 		}
 
-		public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) {
-			m_Commands.Add(new RenderCommand {
-				type = RenderCommandType.ClearRenderTarget, clearDepth = clearDepth, clearColor = clearColor,
-				backgroundColor = backgroundColor, depth = depth
-			});
-		}
-
 		public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) {
 			m_Commands.Add(new RenderCommand { type = RenderCommandType.SetViewProjectionMatrices, view = view, projection = proj });
 		}
-
-		public void SetGlobalFloat(string name, float value) { SetGlobalFloat(Shader.PropertyToID(name), value); }
-
-		public void SetGlobalFloat(int nameID, float value) {
-			m_Commands.Add(new RenderCommand { type = RenderCommandType.SetGlobalFloat, nameID = nameID, floatValue = value });
-		}
-
-		public void SetGlobalVector(string name, Vector4 value) { SetGlobalVector(Shader.PropertyToID(name), value); }
-
-		public void SetGlobalVector(int nameID, Vector4 value) {
-			m_Commands.Add(new RenderCommand { type = RenderCommandType.SetGlobalVector, nameID = nameID, vectorValue = value });
-		}
-
-		public void SetGlobalColor(string name, Color value) { SetGlobalVector(Shader.PropertyToID(name), value); }
-		public void SetGlobalColor(int nameID, Color value) { SetGlobalVector(nameID, value); }
 
 		internal RenderCommand[] Snapshot() { return m_Commands.ToArray(); }
 	}
@@ -137,7 +108,6 @@ namespace UnityEngine.Rendering {
 		private static readonly List<ExecutedCommandBuffer> s_Executed = new List<ExecutedCommandBuffer>();
 		private static readonly List<GLBatch> s_GL = new List<GLBatch>();
 
-		public static IReadOnlyList<Camera> cameras { get { return s_Cameras; } }
 		public static IReadOnlyList<ExecutedCommandBuffer> executed { get { return s_Executed; } }
 		public static IReadOnlyList<GLBatch> glBatches { get { return s_GL; } }
 		public static int totalExecuted { get; private set; }

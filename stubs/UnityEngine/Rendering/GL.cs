@@ -4,11 +4,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine {
 	public static class GL {
-		public const int TRIANGLES = 4;
-		public const int TRIANGLE_STRIP = 5;
 		public const int QUADS = 7;
-		public const int LINES = 1;
-		public const int LINE_STRIP = 2;
 
 		private static readonly Stack<KeyValuePair<Matrix4x4, Matrix4x4>> s_Stack = new Stack<KeyValuePair<Matrix4x4, Matrix4x4>>();
 		private static Matrix4x4 s_ModelView = Matrix4x4.identity;
@@ -21,8 +17,6 @@ namespace UnityEngine {
 		private static List<Vector3> s_TexCoords;
 		private static Color s_Color = new Color(1f, 1f, 1f, 1f);
 		private static Vector3 s_TexCoord;
-
-		public static Matrix4x4 modelview { get { return s_ModelView; } set { s_ModelView = value; } }
 
 		internal static void SetPassMaterial(Material material, int pass) {
 			s_Material = material;
@@ -37,10 +31,6 @@ namespace UnityEngine {
 			s_ModelView = top.Key;
 			s_Projection = top.Value;
 		}
-
-		public static void LoadIdentity() { s_ModelView = Matrix4x4.identity; }
-		public static void MultMatrix(Matrix4x4 m) { s_ModelView = s_ModelView * m; }
-		public static void LoadProjectionMatrix(Matrix4x4 mat) { s_Projection = mat; }
 
 		// x and y 0..1 across the screen, z -1..100 (Unity's ortho setup).
 		public static void LoadOrtho() {
@@ -62,12 +52,6 @@ namespace UnityEngine {
 			s_Colors = new List<Color>();
 			s_TexCoords = new List<Vector3>();
 		}
-
-		public static void Color(Color c) { s_Color = c; }
-		public static void TexCoord(Vector3 v) { s_TexCoord = v; }
-		public static void TexCoord2(float x, float y) { s_TexCoord = new Vector3(x, y, 0f); }
-		public static void TexCoord3(float x, float y, float z) { s_TexCoord = new Vector3(x, y, z); }
-		public static void Vertex(Vector3 v) { Vertex3(v.x, v.y, v.z); }
 
 		// Outside Begin/End a vertex goes nowhere, as in Unity.
 		public static void Vertex3(float x, float y, float z) {

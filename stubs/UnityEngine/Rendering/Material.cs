@@ -11,14 +11,6 @@ namespace UnityEngine {
 		internal readonly Dictionary<int, Matrix4x4> matrices = new Dictionary<int, Matrix4x4>();
 		internal readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
 
-		internal bool isEmpty {
-			get { return floats.Count == 0 && vectors.Count == 0 && matrices.Count == 0 && textures.Count == 0; }
-		}
-
-		internal bool Has(int id) {
-			return floats.ContainsKey(id) || vectors.ContainsKey(id) || matrices.ContainsKey(id) || textures.ContainsKey(id);
-		}
-
 		internal void Clear() {
 			floats.Clear();
 			vectors.Clear();
@@ -36,8 +28,6 @@ namespace UnityEngine {
 
 		internal float GetFloat(int id) { float v; return floats.TryGetValue(id, out v) ? v : 0f; }
 		internal Vector4 GetVector(int id) { Vector4 v; return vectors.TryGetValue(id, out v) ? v : new Vector4(0f, 0f, 0f, 0f); }
-		internal Matrix4x4 GetMatrix(int id) { Matrix4x4 v; return matrices.TryGetValue(id, out v) ? v : Matrix4x4.identity; }
-		internal Texture GetTexture(int id) { Texture v; return textures.TryGetValue(id, out v) ? v : null; }
 	}
 
 	public sealed class Shader : Object {
@@ -56,7 +46,6 @@ namespace UnityEngine {
 		}
 
 		public int renderQueue { get { return m_RenderQueue; } }
-		public bool isSupported { get { return true; } }
 		public int passCount { get { return 1; } }
 
 		// Finds (or, the first time, makes) the shader with that name; the same object comes back
@@ -82,36 +71,11 @@ namespace UnityEngine {
 			return id;
 		}
 
-		internal static string IdToName(int id) {
-			int i = id - 1000;
-			return i >= 0 && i < s_Names.Count ? s_Names[i] : null;
-		}
-
 		public static void SetGlobalFloat(string name, float value) { s_Globals.floats[PropertyToID(name)] = value; }
 		public static void SetGlobalFloat(int nameID, float value) { s_Globals.floats[nameID] = value; }
-		public static void SetGlobalInt(string name, int value) { s_Globals.floats[PropertyToID(name)] = value; }
-		public static void SetGlobalInt(int nameID, int value) { s_Globals.floats[nameID] = value; }
-		public static void SetGlobalVector(string name, Vector4 value) { s_Globals.vectors[PropertyToID(name)] = value; }
 		public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals.vectors[nameID] = value; }
-		public static void SetGlobalColor(string name, Color value) { s_Globals.vectors[PropertyToID(name)] = value; }
-		public static void SetGlobalColor(int nameID, Color value) { s_Globals.vectors[nameID] = value; }
-		public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_Globals.matrices[PropertyToID(name)] = value; }
-		public static void SetGlobalMatrix(int nameID, Matrix4x4 value) { s_Globals.matrices[nameID] = value; }
-		public static void SetGlobalTexture(string name, Texture value) { s_Globals.textures[PropertyToID(name)] = value; }
-		public static void SetGlobalTexture(int nameID, Texture value) { s_Globals.textures[nameID] = value; }
 
 		public static float GetGlobalFloat(string name) { return s_Globals.GetFloat(PropertyToID(name)); }
-		public static float GetGlobalFloat(int nameID) { return s_Globals.GetFloat(nameID); }
-		public static int GetGlobalInt(string name) { return (int)s_Globals.GetFloat(PropertyToID(name)); }
-		public static int GetGlobalInt(int nameID) { return (int)s_Globals.GetFloat(nameID); }
-		public static Vector4 GetGlobalVector(string name) { return s_Globals.GetVector(PropertyToID(name)); }
-		public static Vector4 GetGlobalVector(int nameID) { return s_Globals.GetVector(nameID); }
-		public static Color GetGlobalColor(string name) { return s_Globals.GetVector(PropertyToID(name)); }
-		public static Color GetGlobalColor(int nameID) { return s_Globals.GetVector(nameID); }
-		public static Matrix4x4 GetGlobalMatrix(string name) { return s_Globals.GetMatrix(PropertyToID(name)); }
-		public static Matrix4x4 GetGlobalMatrix(int nameID) { return s_Globals.GetMatrix(nameID); }
-		public static Texture GetGlobalTexture(string name) { return s_Globals.GetTexture(PropertyToID(name)); }
-		public static Texture GetGlobalTexture(int nameID) { return s_Globals.GetTexture(nameID); }
 
 		internal static void ResetState() {
 			s_Globals = new PropertySheet();
@@ -120,9 +84,6 @@ namespace UnityEngine {
 	}
 
 	public class Material : Object {
-		private static readonly int s_ColorId = Shader.PropertyToID("_Color");
-		private static readonly int s_MainTexId = Shader.PropertyToID("_MainTex");
-
 		private Shader m_Shader;
 		private int m_CustomRenderQueue = -1;
 		// Never changed in place (each write swaps in a changed copy), so a copy made by
@@ -144,8 +105,6 @@ namespace UnityEngine {
 			name = source.name;
 		}
 
-		internal PropertySheet properties { get { return m_Props; } }
-
 		private PropertySheet Edit() {
 			var s = new PropertySheet();
 			s.CopyFrom(m_Props);
@@ -164,8 +123,6 @@ namespace UnityEngine {
 			set { m_CustomRenderQueue = Math.Clamp(value, -1, 5000); }
 		}
 
-		public Color color { get { return GetColor(s_ColorId); } set { SetColor(s_ColorId, value); } }
-		public Texture mainTexture { get { return GetTexture(s_MainTexId); } set { SetTexture(s_MainTexId, value); } }
 		public int passCount { get { return m_Shader != null ? m_Shader.passCount : 0; } }
 
 		// Makes this the material GL immediate-mode draws use.
@@ -175,45 +132,12 @@ namespace UnityEngine {
 			return true;
 		}
 
-		public void CopyPropertiesFromMaterial(Material mat) {
-			if (mat == null) throw new ArgumentNullException(nameof(mat));
-			m_Props = mat.m_Props;
-		}
-
-		public bool HasProperty(string name) { return m_Props.Has(Shader.PropertyToID(name)); }
-		public bool HasProperty(int nameID) { return m_Props.Has(nameID); }
-
-		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-		public void SetFloat(int nameID, float value) { Edit().floats[nameID] = value; }
-		public void SetInt(string name, int value) { SetFloat(Shader.PropertyToID(name), value); }
-		public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
 		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { Edit().vectors[nameID] = value; }
-		public void SetColor(string name, Color value) { SetVector(Shader.PropertyToID(name), value); }
-		public void SetColor(int nameID, Color value) { SetVector(nameID, value); }
-		public void SetMatrix(string name, Matrix4x4 value) { SetMatrix(Shader.PropertyToID(name), value); }
-		public void SetMatrix(int nameID, Matrix4x4 value) { Edit().matrices[nameID] = value; }
-		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-		public void SetTexture(int nameID, Texture value) { Edit().textures[nameID] = value; }
-
-		public float GetFloat(string name) { return m_Props.GetFloat(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { return m_Props.GetFloat(nameID); }
-		public int GetInt(string name) { return (int)m_Props.GetFloat(Shader.PropertyToID(name)); }
-		public int GetInt(int nameID) { return (int)m_Props.GetFloat(nameID); }
-		public Vector4 GetVector(string name) { return m_Props.GetVector(Shader.PropertyToID(name)); }
-		public Vector4 GetVector(int nameID) { return m_Props.GetVector(nameID); }
-		public Color GetColor(string name) { return m_Props.GetVector(Shader.PropertyToID(name)); }
-		public Color GetColor(int nameID) { return m_Props.GetVector(nameID); }
-		public Matrix4x4 GetMatrix(string name) { return m_Props.GetMatrix(Shader.PropertyToID(name)); }
-		public Matrix4x4 GetMatrix(int nameID) { return m_Props.GetMatrix(nameID); }
-		public Texture GetTexture(string name) { return m_Props.GetTexture(Shader.PropertyToID(name)); }
-		public Texture GetTexture(int nameID) { return m_Props.GetTexture(nameID); }
 	}
 
 	public sealed class MaterialPropertyBlock {
 		internal readonly PropertySheet sheet = new PropertySheet();
-
-		public bool isEmpty { get { return sheet.isEmpty; } }
 
 		public void Clear() { sheet.Clear(); }
 
@@ -223,39 +147,12 @@ namespace UnityEngine {
 			return b;
 		}
 
-		public bool HasProperty(string name) { return sheet.Has(Shader.PropertyToID(name)); }
-		public bool HasProperty(int nameID) { return sheet.Has(nameID); }
-		public bool HasFloat(string name) { return sheet.floats.ContainsKey(Shader.PropertyToID(name)); }
-		public bool HasFloat(int nameID) { return sheet.floats.ContainsKey(nameID); }
-		public bool HasVector(string name) { return sheet.vectors.ContainsKey(Shader.PropertyToID(name)); }
-		public bool HasVector(int nameID) { return sheet.vectors.ContainsKey(nameID); }
-		public bool HasColor(string name) { return HasVector(name); }
-		public bool HasColor(int nameID) { return HasVector(nameID); }
-
 		public void SetFloat(string name, float value) { sheet.floats[Shader.PropertyToID(name)] = value; }
-		public void SetFloat(int nameID, float value) { sheet.floats[nameID] = value; }
-		public void SetInt(string name, int value) { sheet.floats[Shader.PropertyToID(name)] = value; }
-		public void SetInt(int nameID, int value) { sheet.floats[nameID] = value; }
 		public void SetVector(string name, Vector4 value) { sheet.vectors[Shader.PropertyToID(name)] = value; }
-		public void SetVector(int nameID, Vector4 value) { sheet.vectors[nameID] = value; }
 		public void SetColor(string name, Color value) { sheet.vectors[Shader.PropertyToID(name)] = value; }
-		public void SetColor(int nameID, Color value) { sheet.vectors[nameID] = value; }
-		public void SetMatrix(string name, Matrix4x4 value) { sheet.matrices[Shader.PropertyToID(name)] = value; }
-		public void SetMatrix(int nameID, Matrix4x4 value) { sheet.matrices[nameID] = value; }
-		public void SetTexture(string name, Texture value) { sheet.textures[Shader.PropertyToID(name)] = value; }
-		public void SetTexture(int nameID, Texture value) { sheet.textures[nameID] = value; }
 
 		public float GetFloat(string name) { return sheet.GetFloat(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { return sheet.GetFloat(nameID); }
-		public int GetInt(string name) { return (int)sheet.GetFloat(Shader.PropertyToID(name)); }
-		public int GetInt(int nameID) { return (int)sheet.GetFloat(nameID); }
 		public Vector4 GetVector(string name) { return sheet.GetVector(Shader.PropertyToID(name)); }
-		public Vector4 GetVector(int nameID) { return sheet.GetVector(nameID); }
 		public Color GetColor(string name) { return sheet.GetVector(Shader.PropertyToID(name)); }
-		public Color GetColor(int nameID) { return sheet.GetVector(nameID); }
-		public Matrix4x4 GetMatrix(string name) { return sheet.GetMatrix(Shader.PropertyToID(name)); }
-		public Matrix4x4 GetMatrix(int nameID) { return sheet.GetMatrix(nameID); }
-		public Texture GetTexture(string name) { return sheet.GetTexture(Shader.PropertyToID(name)); }
-		public Texture GetTexture(int nameID) { return sheet.GetTexture(nameID); }
 	}
 }

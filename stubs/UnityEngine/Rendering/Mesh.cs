@@ -49,11 +49,7 @@ namespace UnityEngine {
 			return m;
 		}
 
-		public int vertexCount { get { return m_Vertices.Length; } }
-		public bool isReadable { get { return m_Readable; } }
-		public bool isDynamic { get { return m_Dynamic; } }
 		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
-		public IndexFormat indexFormat { get { return m_IndexFormat; } set { m_IndexFormat = value; } }
 
 		public int subMeshCount {
 			get { return m_SubMeshes.Length; }
@@ -107,64 +103,6 @@ namespace UnityEngine {
 		}
 
 		public void SetVertices(List<Vector3> inVertices) { SetVertexArray(inVertices.ToArray()); }
-		public void SetVertices(Vector3[] inVertices) { SetVertexArray((Vector3[])inVertices.Clone()); }
-		public void GetVertices(List<Vector3> vertices) { vertices.Clear(); if (CanRead("vertices")) vertices.AddRange(m_Vertices); }
-
-		public Vector3[] normals {
-			get { return CanRead("normals") ? (Vector3[])m_Normals.Clone() : new Vector3[0]; }
-			set { SetNormalArray(value == null ? new Vector3[0] : (Vector3[])value.Clone()); }
-		}
-
-		private void SetNormalArray(Vector3[] n) {
-			if (n.Length != 0 && !CheckCount("normals", n.Length)) return;
-			m_Normals = n;
-		}
-
-		public void SetNormals(List<Vector3> inNormals) { SetNormalArray(inNormals.ToArray()); }
-		public void SetNormals(Vector3[] inNormals) { SetNormalArray((Vector3[])inNormals.Clone()); }
-		public void GetNormals(List<Vector3> normals) { normals.Clear(); if (CanRead("normals")) normals.AddRange(m_Normals); }
-
-		public Vector4[] tangents {
-			get { return CanRead("tangents") ? (Vector4[])m_Tangents.Clone() : new Vector4[0]; }
-			set { SetTangentArray(value == null ? new Vector4[0] : (Vector4[])value.Clone()); }
-		}
-
-		private void SetTangentArray(Vector4[] t) {
-			if (t.Length != 0 && !CheckCount("tangents", t.Length)) return;
-			m_Tangents = t;
-		}
-
-		public void SetTangents(List<Vector4> inTangents) { SetTangentArray(inTangents.ToArray()); }
-		public void SetTangents(Vector4[] inTangents) { SetTangentArray((Vector4[])inTangents.Clone()); }
-
-		public Color[] colors {
-			get { return CanRead("colors") ? (Color[])m_Colors.Clone() : new Color[0]; }
-			set { SetColorArray(value == null ? new Color[0] : (Color[])value.Clone()); }
-		}
-
-		public Color32[] colors32 {
-			get {
-				if (!CanRead("colors")) return new Color32[0];
-				var r = new Color32[m_Colors.Length];
-				for (int i = 0; i < r.Length; i++) r[i] = m_Colors[i];
-				return r;
-			}
-			set {
-				var c = new Color[value == null ? 0 : value.Length];
-				for (int i = 0; i < c.Length; i++) c[i] = value[i];
-				SetColorArray(c);
-			}
-		}
-
-		private void SetColorArray(Color[] c) {
-			if (c.Length != 0 && !CheckCount("colors", c.Length)) return;
-			m_Colors = c;
-		}
-
-		public void SetColors(List<Color> inColors) { SetColorArray(inColors.ToArray()); }
-		public void SetColors(Color[] inColors) { SetColorArray((Color[])inColors.Clone()); }
-		public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
-		public void GetColors(List<Color> colors) { colors.Clear(); if (CanRead("colors")) colors.AddRange(m_Colors); }
 
 		private void SetUVArray(int channel, Vector4[] uv, int dim) {
 			if (channel < 0 || channel > 7) throw new ArgumentOutOfRangeException(nameof(channel), "The uv index is invalid. Must be in the range 0 to 7.");
@@ -188,40 +126,8 @@ namespace UnityEngine {
 		}
 
 		public Vector2[] uv { get { return GetUV2(0); } set { SetUV2(0, value); } }
-		public Vector2[] uv2 { get { return GetUV2(1); } set { SetUV2(1, value); } }
-		public Vector2[] uv3 { get { return GetUV2(2); } set { SetUV2(2, value); } }
-		public Vector2[] uv4 { get { return GetUV2(3); } set { SetUV2(3, value); } }
-		public Vector2[] uv5 { get { return GetUV2(4); } set { SetUV2(4, value); } }
-		public Vector2[] uv6 { get { return GetUV2(5); } set { SetUV2(5, value); } }
-		public Vector2[] uv7 { get { return GetUV2(6); } set { SetUV2(6, value); } }
-		public Vector2[] uv8 { get { return GetUV2(7); } set { SetUV2(7, value); } }
 
 		public void SetUVs(int channel, List<Vector2> uvs) { SetUV2(channel, uvs); }
-		public void SetUVs(int channel, Vector2[] uvs) { SetUV2(channel, uvs); }
-
-		public void SetUVs(int channel, List<Vector3> uvs) {
-			var v = new Vector4[uvs.Count];
-			for (int i = 0; i < v.Length; i++) v[i] = uvs[i];
-			SetUVArray(channel, v, 3);
-		}
-
-		public void SetUVs(int channel, List<Vector4> uvs) { SetUVArray(channel, uvs.ToArray(), 4); }
-		public void SetUVs(int channel, Vector4[] uvs) { SetUVArray(channel, (Vector4[])uvs.Clone(), 4); }
-
-		public void GetUVs(int channel, List<Vector2> uvs) {
-			uvs.Clear();
-			uvs.AddRange(GetUV2(channel));
-		}
-
-		public void GetUVs(int channel, List<Vector3> uvs) {
-			uvs.Clear();
-			if (CanRead("uv")) foreach (var v in m_UVs[channel]) uvs.Add(v);
-		}
-
-		public void GetUVs(int channel, List<Vector4> uvs) {
-			uvs.Clear();
-			if (CanRead("uv")) uvs.AddRange(m_UVs[channel]);
-		}
 
 		// Index data. Indices must refer to existing vertices, else Unity logs an error and keeps
 		// the old data.
@@ -263,25 +169,8 @@ namespace UnityEngine {
 			}
 		}
 
-		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0) {
-			SetSubMesh(submesh, triangles, MeshTopology.Triangles, calculateBounds, baseVertex);
-		}
-
-		public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true, int baseVertex = 0) {
-			SetSubMesh(submesh, triangles.ToArray(), MeshTopology.Triangles, calculateBounds, baseVertex);
-		}
-
-		public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0) {
-			SetSubMesh(submesh, indices, topology, calculateBounds, baseVertex);
-		}
-
 		public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0) {
 			SetSubMesh(submesh, indices.ToArray(), topology, calculateBounds, baseVertex);
-		}
-
-		public int[] GetIndices(int submesh) {
-			CheckSubmesh(submesh);
-			return CanRead("indices") ? (int[])m_SubMeshes[submesh].indices.Clone() : new int[0];
 		}
 
 		// Quads come back split into two triangles each, as in Unity; other topologies give none.
@@ -297,16 +186,6 @@ namespace UnityEngine {
 				r[o++] = sm.indices[q]; r[o++] = sm.indices[q + 2]; r[o++] = sm.indices[q + 3];
 			}
 			return r;
-		}
-
-		public MeshTopology GetTopology(int submesh) {
-			CheckSubmesh(submesh);
-			return m_SubMeshes[submesh].topology;
-		}
-
-		public uint GetIndexCount(int submesh) {
-			CheckSubmesh(submesh);
-			return (uint)m_SubMeshes[submesh].indices.Length;
 		}
 
 		private void CheckSubmesh(int submesh) {
@@ -326,43 +205,6 @@ namespace UnityEngine {
 			var b = new Bounds();
 			b.SetMinMax(lo, hi);
 			m_Bounds = b;
-		}
-
-		// Area-weighted average of the faces around each vertex (Unity's left-handed, clockwise winding).
-		public void RecalculateNormals() {
-			var n = new Vector3[m_Vertices.Length];
-			for (int s = 0; s < m_SubMeshes.Length; s++) {
-				var tris = GetTriangles(s);
-				for (int i = 0; i + 2 < tris.Length; i += 3) {
-					int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-					var face = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-					n[a] += face;
-					n[b] += face;
-					n[c] += face;
-				}
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			m_Normals = n;
-		}
-
-		public void Clear(bool keepVertexLayout = true) {
-			m_Vertices = new Vector3[0];
-			m_Normals = new Vector3[0];
-			m_Tangents = new Vector4[0];
-			m_Colors = new Color[0];
-			m_UVs = NewUVs();
-			m_UVDims = new int[8];
-			var subs = new SubMesh[m_SubMeshes.Length];
-			for (int i = 0; i < subs.Length; i++) subs[i] = new SubMesh { indices = new int[0], topology = MeshTopology.Triangles };
-			m_SubMeshes = subs;
-			m_Bounds = new Bounds();
-		}
-
-		public void MarkDynamic() { m_Dynamic = true; }
-
-		// The data goes to the GPU; with markNoLongerReadable the CPU copy is dropped.
-		public void UploadMeshData(bool markNoLongerReadable) {
-			if (markNoLongerReadable) m_Readable = false;
 		}
 
 		// Bytes of vertex and index data (twice over while a readable CPU copy is kept).

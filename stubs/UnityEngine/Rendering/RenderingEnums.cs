@@ -30,48 +30,29 @@ namespace UnityEngine.Rendering {
 
 	public enum CompareFunction {
 		Disabled = 0,
-		Never = 1,
-		Less = 2,
 		Equal = 3,
-		LessEqual = 4,
-		Greater = 5,
 		NotEqual = 6,
-		GreaterEqual = 7,
 		Always = 8
 	}
 
 	public enum StencilOp {
-		Keep = 0,
-		Zero = 1,
-		Replace = 2,
-		IncrementSaturate = 3,
-		DecrementSaturate = 4,
-		Invert = 5,
-		IncrementWrap = 6,
-		DecrementWrap = 7
+		Keep = 0
 	}
 
 	public enum IndexFormat {
-		UInt16 = 0,
-		UInt32 = 1
+		UInt16 = 0
 	}
 }
 
 namespace UnityEngine {
 	public enum CameraClearFlags {
 		Skybox = 1,
-		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
 		Nothing = 4
 	}
 
 	public enum MeshTopology {
 		Triangles = 0,
-		Quads = 2,
-		Lines = 3,
-		LineStrip = 4,
-		Points = 5
+		Quads = 2
 	}
 
 	public enum TextureFormat {
@@ -85,7 +66,6 @@ namespace UnityEngine {
 		DXT1 = 10,
 		DXT5 = 12,
 		RGBA4444 = 13,
-		BGRA32 = 14,
 		RHalf = 15,
 		RGHalf = 16,
 		RGBAHalf = 17,
@@ -98,8 +78,7 @@ namespace UnityEngine {
 
 	public enum FilterMode {
 		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
+		Bilinear = 1
 	}
 
 	public enum TextureWrapMode {
@@ -111,7 +90,6 @@ namespace UnityEngine {
 
 	public enum RenderMode {
 		ScreenSpaceOverlay = 0,
-		ScreenSpaceCamera = 1,
-		WorldSpace = 2
+		ScreenSpaceCamera = 1
 	}
 }

@@ -9,12 +9,8 @@ namespace UnityEngine {
 		protected Texture() { }
 
 		public virtual int width { get { return m_Width; } set { throw new NotSupportedException("Texture.width can't be set on this texture."); } }
-		public virtual int height { get { return m_Height; } set { throw new NotSupportedException("Texture.height can't be set on this texture."); } }
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
-		public virtual int mipmapCount { get { return 1; } }
-		public virtual bool isReadable { get { return false; } }
 
 		// Goes up by one on every Apply.
 		public uint updateCount { get; protected set; }
@@ -23,9 +19,6 @@ namespace UnityEngine {
 	}
 
 	public sealed class Texture2D : Texture {
-		private static Texture2D s_White;
-		private static Texture2D s_Black;
-
 		private TextureFormat m_Format;
 		private int m_MipCount;
 		private Color[] m_Pixels;
@@ -47,31 +40,6 @@ namespace UnityEngine {
 			m_Pixels = new Color[width * height];
 			var clear = Quantize(new Color(0f, 0f, 0f, 0f));
 			for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = clear;
-		}
-
-		public TextureFormat format { get { return m_Format; } }
-		public override int mipmapCount { get { return m_MipCount; } }
-		public override bool isReadable { get { return m_Readable; } }
-
-		public static Texture2D whiteTexture {
-			get {
-				if (s_White == null) s_White = Solid(new Color(1f, 1f, 1f, 1f), "UnityWhite");
-				return s_White;
-			}
-		}
-
-		public static Texture2D blackTexture {
-			get {
-				if (s_Black == null) s_Black = Solid(new Color(0f, 0f, 0f, 1f), "UnityBlack");
-				return s_Black;
-			}
-		}
-
-		private static Texture2D Solid(Color c, string name) {
-			var t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name };
-			for (int y = 0; y < 4; y++) for (int x = 0; x < 4; x++) t.SetPixel(x, y, c);
-			t.Apply();
-			return t;
 		}
 
 		private void CheckReadable() {
@@ -142,48 +110,6 @@ namespace UnityEngine {
 			return (Color[])m_Pixels.Clone();
 		}
 
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
-			CheckReadable();
-			CheckBlock(x, y, blockWidth, blockHeight);
-			var r = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; j++) Array.Copy(m_Pixels, (y + j) * m_Width + x, r, j * blockWidth, blockWidth);
-			return r;
-		}
-
-		public void SetPixels(Color[] colors) {
-			if (colors == null) throw new ArgumentNullException(nameof(colors));
-			SetPixels(0, 0, m_Width, m_Height, colors);
-		}
-
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) {
-			CheckReadable();
-			if (colors == null) throw new ArgumentNullException(nameof(colors));
-			CheckBlock(x, y, blockWidth, blockHeight);
-			if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-			for (int j = 0; j < blockHeight; j++)
-				for (int i = 0; i < blockWidth; i++)
-					m_Pixels[(y + j) * m_Width + x + i] = Quantize(colors[j * blockWidth + i]);
-		}
-
-		public Color32[] GetPixels32() {
-			CheckReadable();
-			var r = new Color32[m_Pixels.Length];
-			for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
-			return r;
-		}
-
-		public void SetPixels32(Color32[] colors) {
-			if (colors == null) throw new ArgumentNullException(nameof(colors));
-			var c = new Color[colors.Length];
-			for (int i = 0; i < c.Length; i++) c[i] = colors[i];
-			SetPixels(c);
-		}
-
-		private void CheckBlock(int x, int y, int w, int h) {
-			if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > m_Width || y + h > m_Height)
-				throw new ArgumentException("Texture2D pixel block (" + x + ", " + y + ", " + w + ", " + h + ") is out of bounds for " + m_Width + "x" + m_Height);
-		}
-
 		// Uploads the pixels; makeNoLongerReadable drops the CPU copy.
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) {
 			if (!m_Readable) throw new InvalidOperationException("Texture '" + name + "' is not readable, Apply can not be called on it.");
@@ -226,11 +152,6 @@ namespace UnityEngine {
 				long bytes = bits / 8;
 				return m_Readable ? bytes * 2 : bytes;
 			}
-		}
-
-		internal static void ResetState() {
-			s_White = null;
-			s_Black = null;
 		}
 	}
 }

@@ -16,8 +16,6 @@ namespace UnityEngine {
 		public static event LogCallback logMessageReceived;
 
 		public static string unityVersion { get { return "2021.3.0f1"; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 
 		// A folder of this process under the temp folder, created on first use; it outlives Engine.Reset as player data does.
 		public static string persistentDataPath {
@@ -49,7 +47,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+	public enum DeviceType { Unknown = 0, Desktop = 3 }
 
 	// Read from this machine; there is no GPU here, so the graphics values are those of Unity's null device.
 	public static class SystemInfo {

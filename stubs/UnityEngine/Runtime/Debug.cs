@@ -32,42 +32,20 @@ namespace UnityEngine {
 		static readonly List<LogEntry> consoleEntries = new List<LogEntry>();
 
 		public static bool developerConsoleVisible { get; set; }
-		public static bool isDebugBuild { get { return true; } }
 
 		// Stand-in only: every line drawn since Engine.Reset (oldest first), and everything logged.
 		public static IReadOnlyList<DebugLine> DrawnLines { get { return lines; } }
 		public static IReadOnlyList<LogEntry> Logged { get { return logged; } }
-		// Stand-in only: errors shown in the developer console since it was last cleared.
-		public static IReadOnlyList<LogEntry> DeveloperConsoleEntries { get { return consoleEntries; } }
 
 		public static void Log(object message) { Write(LogType.Log, message, null, null); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message, context, null); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null, null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null, null); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context, null); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null, null); }
 		public static void LogError(object message) { Write(LogType.Error, message, null, null); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, message, context, null); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null, null); }
 
 		public static void LogException(Exception exception) { LogException(exception, null); }
 		public static void LogException(Exception exception, Object context) {
 			Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, context, exception.StackTrace);
 		}
 
-		public static void Assert(bool condition) {
-			if (!condition) Write(LogType.Assert, "Assertion failed", null, null);
-		}
-
-		public static void Assert(bool condition, object message) {
-			if (!condition) Write(LogType.Assert, message, null, null);
-		}
-
-		public static void Assert(bool condition, object message, Object context) {
-			if (!condition) Write(LogType.Assert, message, context, null);
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end) { DrawLine(start, end, Color.white, 0f, true); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { DrawLine(start, end, color, 0f, true); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { DrawLine(start, end, color, duration, true); }
 
@@ -78,25 +56,8 @@ namespace UnityEngine {
 			}
 		}
 
-		public static void DrawRay(Vector3 start, Vector3 dir) { DrawLine(start, start + dir, Color.white, 0f, true); }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { DrawLine(start, start + dir, color, 0f, true); }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { DrawLine(start, start + dir, color, duration, true); }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { DrawLine(start, start + dir, color, duration, depthTest); }
-
 		public static void ClearDeveloperConsole() {
 			lock (logLock) consoleEntries.Clear();
-		}
-
-		// Stand-in only: the lines still visible in the frame being played (drawn this frame, or whose duration has not run out).
-		public static List<DebugLine> GetVisibleLines() {
-			var result = new List<DebugLine>();
-			lock (logLock) {
-				foreach (var line in lines) {
-					if (line.frame == Time.frameCount || (line.duration > 0f && Time.time < line.time + line.duration))
-						result.Add(line);
-				}
-			}
-			return result;
 		}
 
 		static void Write(LogType type, object message, Object context, string stackTrace) {

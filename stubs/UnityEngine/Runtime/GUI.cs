@@ -4,21 +4,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public enum EventType {
-		MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
-		Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12,
-		ValidateCommand = 13, ExecuteCommand = 14, DragExited = 15, ContextClick = 16
+		MouseDown = 0, Repaint = 7, Layout = 8
 	}
 
 	public class Event {
 		public static Event current { get; set; }
 
 		public EventType type { get; set; }
-		public Vector2 mousePosition { get; set; }
 
 		public Event() { type = EventType.Layout; }
-		public Event(Event other) { type = other.type; mousePosition = other.mousePosition; }
-
-		public void Use() { type = EventType.Used; }
 
 		internal static void ResetState() { current = null; }
 	}
@@ -30,14 +24,6 @@ namespace UnityEngine {
 		public static int width { get { return screenWidth; } }
 		public static int height { get { return screenHeight; } }
 		public static bool fullScreen { get; set; } = true;
-		public static float dpi { get { return 96f; } }
-
-		// As in Unity, the way to change the resolution (also how a test picks a screen size).
-		public static void SetResolution(int width, int height, bool fullscreen) {
-			screenWidth = width;
-			screenHeight = height;
-			fullScreen = fullscreen;
-		}
 
 		internal static void ResetState() {
 			screenWidth = 1920;
@@ -46,29 +32,21 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+	public enum FontStyle { Normal = 0 }
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft, UpperCenter, MiddleCenter }
 
 	public class Font : Object {
 		public int fontSize { get; set; }
 
 		public Font() { }
-		public Font(string name) { this.name = name; }
 	}
 
 	public class GUIContent {
 		public string text { get; set; }
-		public Texture image { get; set; }
 		public string tooltip { get; set; }
 
-		public GUIContent() { text = ""; tooltip = ""; }
 		public GUIContent(string text) { this.text = text; tooltip = ""; }
-		public GUIContent(Texture image) { text = ""; this.image = image; tooltip = ""; }
-		public GUIContent(string text, Texture image) { this.text = text; this.image = image; tooltip = ""; }
-		public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
-
-		public static GUIContent none { get { return new GUIContent(""); } }
 	}
 
 	public class GUIStyleState {
@@ -111,8 +89,6 @@ namespace UnityEngine {
 			margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
 		}
 
-		public static GUIStyle none { get { return new GUIStyle(); } }
-
 		// Plain text metrics: the size of a character cell follows the font size (13 when none is set).
 		public Vector2 CalcSize(GUIContent content) {
 			int size = fontSize > 0 ? fontSize : (font != null && font.fontSize > 0 ? font.fontSize : 13);
@@ -129,7 +105,6 @@ namespace UnityEngine {
 	}
 
 	public sealed class GUISkin : ScriptableObject {
-		public Font font { get; set; }
 		public GUIStyle box { get; set; }
 		public GUIStyle label { get; set; }
 		public GUIStyle button { get; set; }
@@ -179,10 +154,6 @@ namespace UnityEngine {
 		// Stand-in only: every draw since Engine.Reset, oldest first.
 		public static IReadOnlyList<GUIDrawCall> Drawn { get { return drawn; } }
 
-		public static void Label(Rect position, string text) { Label(position, text, skin.label); }
-		public static void Label(Rect position, string text, GUIStyle style) { Record("Label", position, text, null, style); }
-		public static void Box(Rect position, string text) { Box(position, text, skin.box); }
-		public static void Box(Rect position, string text, GUIStyle style) { Record("Box", position, text, null, style); }
 		public static void DrawTexture(Rect position, Texture image) { Record("DrawTexture", position, null, image, null); }
 
 		// Draws are only made while repainting, as in Unity; a call outside any GUI event (a direct test call) is recorded too.
@@ -204,11 +175,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public sealed class GUILayoutOption {
-		internal readonly bool isWidth;
-		internal readonly float value;
-		internal GUILayoutOption(bool isWidth, float value) { this.isWidth = isWidth; this.value = value; }
-	}
+	public sealed class GUILayoutOption { }
 
 	// Lays out in one pass: each group places its entries one after another, left to right or top to bottom, from the screen's top left.
 	public static class GUILayout {
@@ -224,24 +191,13 @@ namespace UnityEngine {
 		static Event rootEvent;
 		static int rootFrame = -1;
 
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption(true, width); }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption(false, height); }
-
 		public static void BeginHorizontal(params GUILayoutOption[] options) { Begin(true, null, options); }
-		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { Begin(true, style, options); }
-		public static void BeginVertical(params GUILayoutOption[] options) { Begin(false, null, options); }
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { Begin(false, style, options); }
 		public static void EndHorizontal() { End(true); }
 		public static void EndVertical() { End(false); }
 
-		public static void Label(string text, params GUILayoutOption[] options) { Label(text, GUI.skin.label, options); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) {
 			GUI.Record("Label", Place(style.CalcSize(new GUIContent(text)), options), text, null, style);
-		}
-
-		public static void Box(string text, params GUILayoutOption[] options) { Box(text, GUI.skin.box, options); }
-		public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) {
-			GUI.Record("Box", Place(style.CalcSize(new GUIContent(text)), options), text, null, style);
 		}
 
 		// A new GUI event (or frame) starts a new layout at the top left; groups left open by an earlier one are dropped.
@@ -256,11 +212,6 @@ namespace UnityEngine {
 		}
 
 		static Rect Place(Vector2 size, GUILayoutOption[] options) {
-			if (options != null) {
-				foreach (var option in options) {
-					if (option.isWidth) size.x = option.value; else size.y = option.value;
-				}
-			}
 			Group group = Current();
 			var rect = new Rect(group.rect.x + group.cursor.x, group.rect.y + group.cursor.y, size.x, size.y);
 			if (group.horizontal) {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
-	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+	public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
 
 	// A plain Collider (Unity adds only its subclasses) stands for a unit box at its transform's position.
 	public class Collider : Component {
@@ -14,29 +14,16 @@ namespace UnityEngine {
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 
-		// World-space box around the shape; empty when the collider is disabled or its object inactive, as in Unity.
-		public Bounds bounds {
-			get {
-				if (!enabled || !gameObject.activeInHierarchy) return new Bounds(Vector3.zero, Vector3.zero);
-				return ShapeBounds();
-			}
-		}
-
 		internal virtual Bounds ShapeBounds() { return new Bounds(transform.position, Vector3.one); }
 
 		// The point of the shape nearest to position (position itself when it is inside).
 		public virtual Vector3 ClosestPoint(Vector3 position) { return ShapeBounds().ClosestPoint(position); }
-
-		public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 	}
 
 	// Its world bounds are the box (center, size) carried through the transform.
 	public class BoxCollider : Collider {
 		[SerializeField] Vector3 m_Center = Vector3.zero;
 		[SerializeField] Vector3 m_Size = Vector3.one;
-
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
 		internal override Bounds ShapeBounds() {
 			Transform t = transform;
@@ -50,33 +37,6 @@ namespace UnityEngine {
 		}
 	}
 
-	public class SphereCollider : Collider {
-		[SerializeField] Vector3 m_Center = Vector3.zero;
-		[SerializeField] float m_Radius = 0.5f;
-
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public float radius { get { return m_Radius; } set { m_Radius = value; } }
-
-		Vector3 WorldCenter() { return transform.TransformPoint(m_Center); }
-
-		float WorldRadius() {
-			Vector3 s = transform.lossyScale;
-			return m_Radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
-		}
-
-		internal override Bounds ShapeBounds() {
-			float r = WorldRadius();
-			return new Bounds(WorldCenter(), new Vector3(r, r, r) * 2f);
-		}
-
-		public override Vector3 ClosestPoint(Vector3 position) {
-			Vector3 c = WorldCenter();
-			float r = WorldRadius();
-			Vector3 d = position - c;
-			return d.magnitude <= r ? position : c + d.normalized * r;
-		}
-	}
-
 	public struct RaycastHit {
 		Collider m_Collider;
 
@@ -84,7 +44,6 @@ namespace UnityEngine {
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get { return m_Collider; } internal set { m_Collider = value; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
 	}
 
 	public struct PhysicsScene : IEquatable<PhysicsScene> {
@@ -115,7 +74,6 @@ namespace UnityEngine {
 	public static class Physics {
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
 		public static bool autoSimulation { get; set; } = true;
 		public static bool queriesHitTriggers { get; set; } = true;
@@ -137,11 +95,6 @@ namespace UnityEngine {
 				if (Sweep(collider, origin, radius, dir, maxDistance, out hit)) hits.Add(hit);
 			}
 			return hits.ToArray();
-		}
-
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-				int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
-			return SphereCastAll(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction);
 		}
 
 		internal static List<Collider> ActiveColliders() {

@@ -26,15 +26,8 @@ namespace Unity.Profiling {
 		public ProfilerCategory(string categoryName) { m_Name = categoryName; }
 		public string Name { get { return m_Name ?? ""; } }
 
-		public static ProfilerCategory Render { get { return new ProfilerCategory("Render"); } }
-		public static ProfilerCategory Scripts { get { return new ProfilerCategory("Scripts"); } }
-		public static ProfilerCategory Gui { get { return new ProfilerCategory("GUI"); } }
-		public static ProfilerCategory Physics { get { return new ProfilerCategory("Physics"); } }
-		public static ProfilerCategory Loading { get { return new ProfilerCategory("Loading"); } }
 		public static ProfilerCategory Memory { get { return new ProfilerCategory("Memory"); } }
 		public static ProfilerCategory Internal { get { return new ProfilerCategory("Internal"); } }
-		public static ProfilerCategory Other { get { return new ProfilerCategory("Other"); } }
-		public static ProfilerCategory Any { get { return new ProfilerCategory("Any"); } }
 
 		public override string ToString() { return Name; }
 	}
@@ -43,11 +36,8 @@ namespace Unity.Profiling {
 	public enum ProfilerRecorderOptions {
 		None = 0,
 		StartImmediately = 1,
-		KeepAliveDuringDomainReload = 2,
-		CollectOnlyOnCurrentThread = 4,
 		WrapAroundWhenCapacityReached = 8,
 		SumAllSamplesInFrame = 16,
-		GpuRecorder = 64,
 		Default = WrapAroundWhenCapacityReached | SumAllSamplesInFrame
 	}
 
@@ -56,7 +46,6 @@ namespace Unity.Profiling {
 		readonly long m_Count;
 		internal ProfilerRecorderSample(long value, long count) { m_Value = value; m_Count = count; }
 		public long Value { get { return m_Value; } }
-		public long Count { get { return m_Count; } }
 		public override string ToString() { return "Value = " + m_Value + "; Count = " + m_Count; }
 	}
 
@@ -82,12 +71,6 @@ namespace Unity.Profiling {
 
 		State m_State;
 
-		public ProfilerRecorder(string statName, int capacity = 1, ProfilerRecorderOptions options = ProfilerRecorderOptions.Default)
-			: this(ProfilerCategory.Any, statName, capacity, options) { }
-
-		public ProfilerRecorder(string categoryName, string statName, int capacity = 1, ProfilerRecorderOptions options = ProfilerRecorderOptions.Default)
-			: this(new ProfilerCategory(categoryName), statName, capacity, options) { }
-
 		public ProfilerRecorder(ProfilerCategory category, string statName, int capacity = 1, ProfilerRecorderOptions options = ProfilerRecorderOptions.Default) {
 			if (statName == null) throw new ArgumentNullException(nameof(statName));
 			if (capacity < 1) throw new ArgumentException("Capacity must be at least 1.", nameof(capacity));
@@ -101,10 +84,7 @@ namespace Unity.Profiling {
 		}
 
 		public bool Valid { get { return m_State != null && !m_State.released; } }
-		public bool IsRunning { get { return Live().running; } }
-		public bool WrappedAround { get { State s = Live(); Sync(s); return s.wrapped; } }
 		public int Capacity { get { return Live().capacity; } }
-		public int Count { get { State s = Live(); Sync(s); return s.samples.Count; } }
 
 		public long LastValue {
 			get {
@@ -114,51 +94,12 @@ namespace Unity.Profiling {
 			}
 		}
 
-		public double LastValueAsDouble { get { return LastValue; } }
-
-		// Measured now; "Main Thread" gives the last frame played, as the one being played has not ended.
-		public long CurrentValue {
-			get {
-				State s = Live();
-				if (s.released || !s.running) return 0;
-				if (s.statName == "Main Thread") {
-					IReadOnlyList<double> times = Engine.FrameTimes;
-					return times.Count > 0 ? (long)(times[times.Count - 1] * 1e9) : 0;
-				}
-				long value;
-				return Measure(s.statName, out value) ? value : 0;
-			}
-		}
-
-		public double CurrentValueAsDouble { get { return CurrentValue; } }
-
 		public void Start() {
 			State s = Live();
 			if (s.running) return;
 			s.running = true;
 			s.syncedFrame = Time.frameCount;
 			s.lastSampleFrame = -1;
-		}
-
-		public void Stop() {
-			State s = Live();
-			Sync(s);
-			s.running = false;
-		}
-
-		public void Reset() {
-			State s = Live();
-			Sync(s);
-			s.samples.Clear();
-			s.wrapped = false;
-		}
-
-		public ProfilerRecorderSample GetSample(int index) {
-			State s = Live();
-			Sync(s);
-			if (index < 0 || index >= s.samples.Count)
-				throw new IndexOutOfRangeException("Sample index " + index + " is out of range [0, " + s.samples.Count + ").");
-			return new ProfilerRecorderSample(s.samples[index], 1);
 		}
 
 		public void CopyTo(List<ProfilerRecorderSample> outSamples, bool reset = false) {
@@ -171,12 +112,6 @@ namespace Unity.Profiling {
 				s.samples.Clear();
 				s.wrapped = false;
 			}
-		}
-
-		public ProfilerRecorderSample[] ToArray() {
-			var list = new List<ProfilerRecorderSample>();
-			CopyTo(list);
-			return list.ToArray();
 		}
 
 		public void Dispose() {
