@@ -530,9 +530,8 @@ public class SceneActivator : UniverseBehaviour
 				else
 					numLoaded++;
 			}
-			// A zero loader count gives 0/0, so progress is NaN rather than 0 or 1 when no loaders
-			// are registered.
-			loadProgress01 = ((float)numLoaded) / loaders.Count;
+			// With no loaders nothing is left to load.
+			loadProgress01 = loaders.Count == 0 ? 1f : ((float)numLoaded) / loaders.Count;
 			loadProgressTotal = numLoaded;
 
 			return ready;
@@ -610,15 +609,14 @@ public class SceneActivator : UniverseBehaviour
 
 		{
 			const int numColumn = 3;
-			// Integer division drops the remainder: with 10 loaders and 3 columns, 3 rows per
-			// column show 9 and the last loader is left out.
-			int numRow = loaders.Count / numColumn;
+			// Rounds up so every loader is shown once; the last column may be shorter.
+			int numRow = (loaders.Count + numColumn - 1) / numColumn;
 			for(int j=0;  j<numColumn; j++)
 			{
 				GUILayout.BeginVertical( GUI.skin.box );
 
 				GUILayout.Label("STATE: " + state.ToString(), debugStyle);
-				for(int i=j*numRow; i<numRow+j*numRow; i++)
+				for(int i=j*numRow; i<numRow+j*numRow && i<loaders.Count; i++)
 					GUILayout.Label(loaders[i].ToDebugString(), debugStyle);
 
 				GUILayout.EndVertical();

@@ -187,7 +187,7 @@ public class SceneLoader : UniverseBehaviour
 		{
 			return loadOperation.progress == 1f;
 		}
-		return false;
+		return wasLoadedSynchronously;
 	}
 
 	/// <summary>
@@ -422,7 +422,7 @@ public class SceneLoader : UniverseBehaviour
 				_currentLoadOperation = loadOperation;
 				_currentLoadOperation.completed += OnLoadOperationDone;
 			}
-			else
+			else if (loadOperation != null)
 			{
 				loadOperation.completed += _ => PostLoadSceneAsync?.Invoke(sceneName, this);
 			}

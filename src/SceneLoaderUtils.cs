@@ -29,7 +29,7 @@ public class SceneLoaderUtils
         var activator = Object.FindObjectOfType< SceneActivator >();
         
         // only leave loaders with name starting '00' or parented to the activator
-        return loaders.Where( x => x.name.StartsWith( "00" ) || (x.transform.parent.gameObject == activator.gameObject) ).ToArray();
+        return loaders.Where( x => x.name.StartsWith( "00" ) || (x.transform.parent != null && x.transform.parent.gameObject == activator.gameObject) ).ToArray();
     }
 
 

@@ -51,7 +51,8 @@ public class BootLoadingTests : EngineTest
 			loaders["Assets/Scenes/B.unity"].dependencies = new[] { loaders["Assets/Scenes/A.unity"] };
 			sleeper = new GameObject("Sleeper").AddComponent<Sleeper>();
 		});
-		foreach (var path in new[] { "Assets/Scenes/A.unity", "Assets/Scenes/B.unity" }.Concat(extraScenes))
+		// A Ghost scene is left out of the build.
+		foreach (var path in new[] { "Assets/Scenes/A.unity", "Assets/Scenes/B.unity" }.Concat(extraScenes).Where(p => !p.Contains("Ghost")))
 			Engine.AddSceneToBuild(path, () => new GameObject("In" + System.IO.Path.GetFileNameWithoutExtension(path)));
 		SceneLoader.EnableAutoReload();
 		SceneManager.LoadScene("Boot");
@@ -64,12 +65,14 @@ public class BootLoadingTests : EngineTest
 		SceneActivator.SetSceneExclusionList(new List<string> { "Assets/Scenes/X.unity" });
 		try
 		{
-			Boot("Assets/Scenes/X.unity");
+			Boot("Assets/Scenes/X.unity", "Assets/Scenes/Village.unity", "Assets/Scenes/Road.unity", "Assets/Scenes/Ghost.unity");
 		}
 		finally
 		{
 			SceneActivator.SetSceneExclusionList(null);
 		}
+		// Village loads its async dependency Road at once, which must then count as loaded.
+		loaders["Assets/Scenes/Village.unity"].dependencies = new[] { loaders["Assets/Scenes/Road.unity"] };
 		// The sync loader loaded in Awake; the sleeper is off until every auto-load scene is in.
 		Assert.True(SceneManager.GetSceneByPath("Assets/Scenes/A.unity").isLoaded);
 		Assert.False(sleeper.enabled);
@@ -85,9 +88,17 @@ public class BootLoadingTests : EngineTest
 		Assert.Equal(new[] { "start", "wake True BeforeFirstUpdate", "update TimeoutAfterLoading" }, sleeper.log);
 		Assert.True(SceneManager.GetSceneByPath("Assets/Scenes/B.unity").isLoaded);
 		Assert.Equal(1f, activator.LoadingProgress);
+		// The Ghost loader only logged the engine's error.
+		Assert.Equal(new[] { LogType.Error }, Debug.Logged.Where(l => l.type != LogType.Log).Select(l => l.type));
 		// The excluded loader deactivated itself and its scene never loaded.
 		Assert.False(loaders["Assets/Scenes/X.unity"].gameObject.activeSelf);
 		Assert.False(SceneManager.GetSceneByPath("Assets/Scenes/X.unity").IsValid());
+
+		// An activator with no loaders has nothing left to load.
+		var bare = new GameObject("Bare").AddComponent<SceneActivator>();
+		Engine.RunFrame();
+		Engine.RunFrame();
+		Assert.Equal(1f, bare.LoadingProgress);
 	}
 
 	[Fact]
@@ -115,13 +126,22 @@ public class BootLoadingTests : EngineTest
 	[Fact]
 	public void SceneLoaderUtilsFindDescribeAndReload()
 	{
-		Boot();
+		Boot("Assets/Scenes/C.unity", "Assets/Scenes/D.unity");
+		// The debug overview shows every loader once across its three columns.
+		activator.debug = true;
+		Engine.RunFrame();
+		Assert.Equal(new[] { "A", "B", "C", "D" }, GUI.Drawn.Where(d => d.frame == Time.frameCount && d.kind == "Label" && !d.text.StartsWith("STATE"))
+			.Select(d => d.text.Split(' ')[0]));
 		RunUntil(() => activator.IsRunning);
+		// Root-level loaders, active or not, are left out.
+		new GameObject("Loose").AddComponent<SceneLoader>();
+		new GameObject("Spare").AddComponent<SceneLoader>().enabled = false;
+		Assert.Equal(4, SceneLoaderUtils.GetMinimumSceneLoaderSet(true).Count(l => l.name.Length == 1));
 		var extra = new GameObject("00Extra").AddComponent<SceneLoader>();
 		var other = new GameObject("Other").AddComponent<SceneLoader>();
 		other.transform.SetParent(new GameObject("Group").transform);
 		var minimum = SceneLoaderUtils.GetMinimumSceneLoaderSet(false);
-		Assert.Equal(new[] { "00Extra", "A", "B" }, minimum.Select(l => l.name).OrderBy(n => n));
+		Assert.Equal(new[] { "00Extra", "A", "B", "C", "D" }, minimum.Select(l => l.name).OrderBy(n => n));
 		Assert.Equal("Scene 'Boot' path:Assets/Scenes/Boot.unity buildIdx:0 {Canvas, Activator, Sleeper}",
 			SceneLoaderUtils.GetSceneInfo(SceneManager.GetSceneByName("Boot")));
 		Assert.Equal("[Invalid Scene]", SceneLoaderUtils.GetSceneInfo(SceneManager.GetSceneByName("Nowhere")));
