@@ -101,9 +101,20 @@ public class DynamicLoadingTests : EngineTest
 		Assert.False(setup.Loaded);
 		Assert.Empty(Requests);
 		Assert.True(SceneManager.GetSceneByPath(Forest).isLoaded);
+		// Force-finished in its first frames, while the stats take their baseline, it loads every group at once.
+		activator.LoadSceneDynamic(Forest, false);
+		Engine.RunFrame();
+		activator.ForceFinishLoading(Forest);
+		Assert.True(loader.IsFullyLoaded);
+		Assert.Equal(3, setup.Parts.Sum(p => p.Elements.Count(e => e != null)));
+		// An immediate unload destroys the instances and releases the requests at once.
+		activator.UnloadSceneDynamic(Forest, true);
+		Engine.RunFrame();
+		Assert.Empty(setup.Parts);
+		Assert.Empty(Object.FindObjectsOfType<Transform>().Where(t => t.name.EndsWith("(Clone)")));
+		Assert.Empty(Requests);
 		activator.LoadSceneDynamic(Forest, false);
 		RunUntil(() => loader.IsFullyLoaded);
-		Assert.Equal(3, setup.Parts.Sum(p => p.Elements.Count(e => e != null)));
 
 		activator.UnloadSceneDynamic(Forest, unloadCompletely: true);
 		RunUntil(() => !SceneManager.GetSceneByPath(Forest).IsValid());
@@ -147,6 +158,14 @@ public class DynamicLoadingTests : EngineTest
 	public void ReportHasTheHeaderAndOneRowPerLoadedPart()
 	{
 		Boot(Forest);
+		// A load without stats adds no row.
+		var settings = DynamicLoadingSettingsContainer.Load();
+		settings.GatherStats = false;
+		activator.LoadSceneDynamic(Forest, false);
+		RunUntil(() => activator.GetLoader(Forest).IsFullyLoaded);
+		activator.UnloadSceneDynamic(Forest);
+		RunUntil(() => !activator.GetLoader(Forest).IsFullyLoaded);
+		settings.GatherStats = true;
 		activator.LoadSceneDynamic(Forest, false);
 		RunUntil(() => activator.GetLoader(Forest).IsFullyLoaded);
 		var folder = new DirectoryInfo(Path.GetDirectoryName(DebugUtils.GetConsoleLogPath("x")));
@@ -255,9 +274,13 @@ public class DynamicLoadingTests : EngineTest
 		Engine.RegisterAddressable("Props/Tree", tree);
 		var resources = new ResourcesAssetGroupLoader<GameObject>();
 		resources.RegisterAsset("Props/Rock");
+		resources.RegisterAsset("Props/Nothing");
 		resources.LoadAllImmediately();
 		Assert.Same(rock, resources.GetAsset("Props/Rock"));
 		Assert.Equal(AssetRequestStatus.Completed, resources.Status);
+		var empty = new AddressablesAssetGroupLoader<GameObject>();
+		empty.LoadAllImmediately(); // nothing registered: nothing to load, and done
+		Assert.Equal(AssetRequestStatus.Completed, empty.Status);
 
 		var forced = new AddressablesAssetGroupLoader<GameObject>();
 		forced.RegisterAsset("Props/Tree");
@@ -266,6 +289,13 @@ public class DynamicLoadingTests : EngineTest
 		forced.ForceEndAllRequests();
 		Assert.Same(tree, forced.GetAsset("Props/Tree"));
 		Assert.Equal(AssetRequestStatus.Completed, forced.Status);
+		var forcedResources = new ResourcesAssetGroupLoader<GameObject>();
+		forcedResources.RegisterAsset("Props/Bush");
+		forcedResources.LoadAll();
+		forcedResources.ForceEndAllRequests();
+		Assert.Same(bush, forcedResources.GetAsset("Props/Bush"));
+		Assert.Equal(AssetRequestStatus.Completed, forcedResources.GetStatus("Props/Bush"));
+		forcedResources.Clear();
 		var immediate = new AddressablesAssetGroupLoader<GameObject>();
 		immediate.RegisterAsset("Props/Gone");
 		immediate.LoadAllImmediately();
@@ -273,7 +303,7 @@ public class DynamicLoadingTests : EngineTest
 		// A failed request loses its only client and leaves the manager.
 		Assert.Equal(new[] { "Props/Rock", "Props/Tree" }, Requests.Keys.OrderBy(k => k));
 
-		// Resources loads asynchronously on the next frame; a done request serves a new client at once.
+		// Resources loads asynchronously on the next frame, and a missing asset fails; a done request serves a new client at once.
 		GameObject gotBush = null, gotRock = null;
 		var single = new ResourcesAssetLoader<GameObject>();
 		single.OnSuccess += g => gotBush = g;
@@ -283,8 +313,11 @@ public class DynamicLoadingTests : EngineTest
 		again.LoadAsset("Props/Rock");
 		Assert.Same(rock, gotRock);
 		Assert.Null(gotBush);
+		var lost = new ResourcesAssetLoader<GameObject>();
+		lost.LoadAsset("Props/Nowhere");
 		Engine.RunFrame();
 		Assert.Same(bush, gotBush);
+		Assert.Equal(AssetRequestStatus.Failed, lost.Status);
 	}
 
 	class UsageHandler : IAssetUsageHandler

@@ -179,6 +179,7 @@ namespace Geometric.AssetManagement
             CheckCompleted();
         }
 
-        private Dictionary<string, AssetRequest<T>> _requests;
+        // Made at once, so a group with nothing registered loads nothing and counts as done.
+        private Dictionary<string, AssetRequest<T>> _requests = new Dictionary<string, AssetRequest<T>>();
     }
 }

@@ -138,9 +138,17 @@ namespace Geometric.AssetManagement
         protected override void InternalLoadImmediately()
         {
             base.InternalLoadImmediately();
-            // Reported as success even if Load returns null.
+            // A missing asset is reported as a failure.
             Asset = Resources.Load(Address);
-            TriggerSuccess();
+            if (Asset == null) TriggerFailure(); else TriggerSuccess();
+        }
+
+        protected override void InternalForceEnd()
+        {
+            base.InternalForceEnd();
+            // Reading the asset finishes the load at once.
+            _resourceRequest.completed -= HandleRequestCompleted;
+            HandleRequestCompleted(_resourceRequest);
         }
 
         private void HandleRequestCompleted(AsyncOperation operation)
@@ -152,7 +160,7 @@ namespace Geometric.AssetManagement
                 return;
             }
             Asset = _resourceRequest.asset;
-            TriggerSuccess();
+            if (Asset == null) TriggerFailure(); else TriggerSuccess();
         }
     }
 }

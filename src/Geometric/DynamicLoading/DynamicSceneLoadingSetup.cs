@@ -458,7 +458,7 @@ namespace Geometric.DynamicLoading
                 for (int i = 0; i < count; i++)
                 {
                     // Only empty slots are filled, so instances the routine already made are not
-                    // duplicated; this indexes _parts[p], so a part must exist for every group.
+                    // duplicated.
                     if (_parts[p].Elements[i] == null)
                     {
                         var item = _prefabsToLoad[p].Items[i];
@@ -543,6 +543,10 @@ namespace Geometric.DynamicLoading
 
         private void UnloadImmediate()
         {
+            foreach (var part in _parts)
+                foreach (var element in part.Elements) Destroy(element);
+            foreach (var c in _prefabLoaders) c.Clear();
+            _parts.Clear();
         }
 
         private IEnumerator LoadRoutine(Action onDone)
@@ -554,13 +558,8 @@ namespace Geometric.DynamicLoading
             bool isUnloadable = settings.IsUnloadable();
             if (settings.GatherStats) _currentSceneLoadingStats = new SceneLoadingStats(_sceneName, _prefabsToLoad.Count);
             bool shouldRecordStats = _currentSceneLoadingStats != null;
-            if (shouldRecordStats)
-                for (int i = 0; i < _currentSceneLoadingStats.BaselineCalculationFrames; i++)
-                    yield return null;
-            _currentSceneLoadingStats?.OnBeginLoad();
-            // Stats are added to the shared list even when null; WriteReport then calls into each
-            // entry.
-            LatestDynamicLoadingStats?.Add(_currentSceneLoadingStats);
+            // Parts and loaders are reset before the baseline frames, so ForceFinishLoading can
+            // run during them.
             if (isUnloadable)
             {
                 // Parts are rebuilt only when unloading is possible; otherwise instances are not
@@ -573,6 +572,12 @@ namespace Geometric.DynamicLoading
                 }
             }
             _prefabLoaders.Clear();
+            if (shouldRecordStats)
+                for (int i = 0; i < _currentSceneLoadingStats.BaselineCalculationFrames; i++)
+                    yield return null;
+            _currentSceneLoadingStats?.OnBeginLoad();
+            // Only gathered stats go to the shared list.
+            if (shouldRecordStats) LatestDynamicLoadingStats?.Add(_currentSceneLoadingStats);
             for (int p = 0; p < _prefabsToLoad.Count; p++)
             {
                 int count = _prefabsToLoad[p].Items.Count;
