@@ -114,12 +114,13 @@ public class DebugMenuSystem
 	{
         if ( isMenuOpen == false )
 		{
-            // Re-enter the default view when nothing is selected or an overlay was showing, so the
-            // terminal is cleared.
-            if ( this.selectedViewIdx == -1 || this.isOverlayOpen == true )
+            // Re-enter the default view when nothing is selected, so the terminal is cleared; from an
+            // overlay, SetSelectedView runs its ExitView and enters the default view.
+            if ( this.selectedViewIdx == -1 )
             {	
                 EnterView( this.defaultView );
 			}
+			SetSelectedView( -1 );
             this.isMenuOpen_ = true;
             this.isOverlayOpen_ = false;
         }
@@ -272,6 +273,11 @@ public class DebugMenuSystem
                     wasOpened = false;
                 }
 			}
+		}
+		// Cleared as in EnterView, so the next Render shows only what the current view draws.
+		if ( term != null )
+		{
+			term.Clear( colBG: Terminal.Colors.Black, colFG: Terminal.Colors.LightGrey );
 		}
         return wasOpened;
 	}

@@ -119,7 +119,10 @@ public class MetricRecorder
     }
 
     public WindowStats GetNewestMetrics() {
-        // Null until the first full window has been recorded.
+        // Null until the first full window has been recorded. Once the buffer is full, Record
+        // writes each new window into the last slot, so the newest is there.
+        if (winIdx == windowCount - 1 && metricsList[winIdx] != null)
+            return metricsList[winIdx];
         if (winIdx == 0)
             return null;
         return metricsList[winIdx - 1];

@@ -87,7 +87,7 @@ public class DebugMenuTests : EngineTest
 		Assert.Equal( new[] { new Vector3( 4, 5, 6 ), new Vector3( 1, 2, 3 ) }, helper.placed );
 		sys.Render();
 		rows = Frame();
-		Assert.Equal( "Refresh   Cave", rows[2].Substring( 10, 14 ) );
+		Assert.Equal( "BMarks -> Refresh   Cave", rows[2].TrimEnd() );	// the old message is gone
 		Assert.Equal( "Jump   -> Peak", rows[3].Substring( 10, 14 ) );
 
 		// Cancel leaves jump mode, then the view; the menu stays open at the top level.
@@ -142,6 +142,11 @@ public class DebugMenuTests : EngineTest
 		Assert.False( sys.isOverlayOpen || sys.isMenuOpen );
 		Assert.Equal( -1, sys.GetSelectedViewIdx() );
 		Assert.False( map.isActive );
+
+		sys.OpenMenuSystem();
+		sys.HandleEvent( Evt.Select );	// the overlay again; opening the menu over it leaves it
+		sys.OpenMenuSystem();
+		Assert.Equal( (-1, false, false), (sys.GetSelectedViewIdx(), sys.isOverlayOpen, map.isActive) );
 
 		// CloseMenuSystem from a menu view returns to the default view.
 		sys.OpenMenuSystem();

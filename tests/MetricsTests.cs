@@ -80,7 +80,12 @@ public class MetricsTests : EngineTest
 		}
 		// Five windows in three slots: the first two stay, the last slot holds the latest.
 		Assert.Equal( new[] { -1f, -2f, -5f }, r.GetMetrics().Select( m => m.min ) );
+		Assert.Equal( -5f, r.GetNewestMetrics().min );	// the newest is in the last slot
 		Assert.Equal( (-5f, 5f), (r.globalMin, r.globalMax) );
+		var one = new MetricRecorder( 2, 1 );	// one slot: full after the first window
+		one.Record( 3 );
+		one.Record( 5 );
+		Assert.Equal( 4f, one.GetNewestMetrics()?.avg );
 	}
 
 	[Fact]
