@@ -20,6 +20,7 @@ public class BlobAnimController : UniverseBehaviour {
 
 		originalPos = blob.transform.position;
 		blob.configA = keyFrames[0].config;
+		blob.configB = keyFrames[1 % keyFrames.Count].config;
 		blob.interpolation = 0;
 	}
 

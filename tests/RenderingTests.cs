@@ -157,7 +157,7 @@ public class RenderingTests : EngineTest
 	{
 		var k0 = Config(1f, Color.white);
 		var k1 = Config(3f, Color.white);
-		var blob = Blob(k1, k1, 0.7f);
+		var blob = Blob(k1, null, 0.7f);
 		blob.transform.position = new Vector3(0, 10, 0);
 		var anim = new GameObject("anim").AddComponent<BlobAnimController>();
 		anim.blob = blob;
@@ -169,6 +169,7 @@ public class RenderingTests : EngineTest
 
 		Engine.RunFrame(0.25f);
 		Assert.Same(k0, blob.configA);
+		Assert.Same(k1, blob.configB);
 		Assert.Equal(0.15625f, blob.interpolation, 4);
 		Near(new Vector3(0.625f, 10, 0), blob.transform.position);
 		Engine.RunFrame(0.75f);

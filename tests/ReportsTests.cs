@@ -34,9 +34,11 @@ public class ReportsTests : EngineTest
 			trees = new GameObject("Trees").AddComponent<SceneLoader>();
 			trees.scenePath = "Assets/Scenes/Trees.unity";
 			trees.autoLoad = false;
+			new GameObject("Lake").AddComponent<SceneLoader>().scenePath = "Assets/Scenes/Lake.unity";
 		});
 		Engine.AddSceneToBuild("Assets/Scenes/Rocks.unity", () => { pebble = NewMesh(4); AddRenderer("RockA", shared); AddRenderer("RockB", shared); AddRenderer("Pebble", pebble); });
 		Engine.AddSceneToBuild("Assets/Scenes/Trees.unity", () => { own = NewMesh(6); AddRenderer("Tree", own); AddRenderer("Stump", shared); });
+		Engine.AddSceneToBuild("Assets/Scenes/Lake.unity");
 		var analyzer = new SceneRuntimeMemoryAnalyzer(false);
 		analyzer.Init();
 		try
@@ -46,6 +48,8 @@ public class ReportsTests : EngineTest
 			RunUntil(() => SceneManager.GetSceneByName("Rocks").isLoaded);
 			trees.LoadSceneAsync(null, false);
 			RunUntil(() => SceneManager.GetSceneByName("Trees").isLoaded);
+			SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName("Lake"));
+			RunUntil(() => !SceneManager.GetSceneByName("Lake").IsValid());
 			analyzer.WriteReport();
 		}
 		finally
@@ -55,12 +59,14 @@ public class ReportsTests : EngineTest
 
 		var rows = File.ReadAllLines(Path.Combine(Application.persistentDataPath, "runtime_scene_report_csv.txt")).Select(l => l.Split(',')).ToArray();
 		Assert.Equal("SceneName,StartupMemoryAdded,StartupMeshMemoryAdded,StartupTextureMemoryAdded,StartupObjectsAdded,MeshMemoryUsed", string.Join(",", rows[0]));
-		Assert.Equal(3, rows.Length);
+		Assert.Equal(4, rows.Length);
 		// Mesh memory added is measured against the first baseline (the shared mesh alone), also for
 		// the later load; mesh memory used counts the shared mesh once, in the first scene reported.
 		long sharedSize = Profiler.GetRuntimeMemorySizeLong(shared), pebbleSize = Profiler.GetRuntimeMemorySizeLong(pebble), ownSize = Profiler.GetRuntimeMemorySizeLong(own);
 		Assert.Equal($"Rocks {pebbleSize} 0 {sharedSize + pebbleSize}", string.Join(" ", rows[1][0], rows[1][2], rows[1][3], rows[1][5]));
-		Assert.Equal($"Trees {pebbleSize + ownSize} 0 {ownSize}", string.Join(" ", rows[2][0], rows[2][2], rows[2][3], rows[2][5]));
+		// Lake, unloaded before the report, keeps its load row but gets no object stats.
+		Assert.Equal("Lake 0", string.Join(" ", rows[2][0], rows[2][5]));
+		Assert.Equal($"Trees {pebbleSize + ownSize} 0 {ownSize}", string.Join(" ", rows[3][0], rows[3][2], rows[3][3], rows[3][5]));
 	}
 
 	[Fact]

@@ -114,7 +114,10 @@ namespace Geometric.Analysis
             // report time.
             foreach (var kvp in _memoryStats)
             { 
-                AnalyseSceneObjects(kvp.Key);
+                if (SceneManager.GetSceneByName(kvp.Key).isLoaded)
+                {
+                    AnalyseSceneObjects(kvp.Key);
+                }
             }
             
             using StreamWriter writer = new StreamWriter(Path.Combine(Application.persistentDataPath, ReportFilePath));

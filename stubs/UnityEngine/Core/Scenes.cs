@@ -69,7 +69,7 @@ namespace UnityEngine.SceneManagement {
 		public string path => m_Data?.m_Path;
 		public int buildIndex => m_Data?.m_BuildIndex ?? -1;
 		public bool isDirty => false;
-		public GameObject[] GetRootGameObjects() => IsValid() ? m_Data.m_Roots.ToArray() : Array.Empty<GameObject>();
+		public GameObject[] GetRootGameObjects() => IsValid() ? m_Data.m_Roots.ToArray() : throw new ArgumentException("The scene is invalid.");
 
 		public bool Equals(Scene other) => m_Data == other.m_Data;
 		public override bool Equals(object obj) => obj is Scene s && Equals(s);
