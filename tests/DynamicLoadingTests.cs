@@ -111,7 +111,7 @@ public class DynamicLoadingTests : EngineTest
 		activator.UnloadSceneDynamic(Forest, true);
 		Engine.RunFrame();
 		Assert.Empty(setup.Parts);
-		Assert.Empty(Object.FindObjectsOfType<Transform>().Where(t => t.name.EndsWith("(Clone)")));
+		Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name.EndsWith("(Clone)"));
 		Assert.Empty(Requests);
 		activator.LoadSceneDynamic(Forest, false);
 		RunUntil(() => loader.IsFullyLoaded);
