@@ -192,12 +192,17 @@ public class DebugMenuSystem
 		return this.views[selectedViewIdx];
 	}
 
-	private void EnterView( IDebugView view )
+	private void ClearTerminal()
 	{
 		if ( term != null )
 		{
 			term.Clear( colBG: Terminal.Colors.Black, colFG: Terminal.Colors.LightGrey );
 		}
+	}
+
+	private void EnterView( IDebugView view )
+	{
+		ClearTerminal();
 		// The terminal is cleared first so the new view draws on a blank screen; term may still be
 		// unset.
 		view.EnterView();
@@ -275,10 +280,7 @@ public class DebugMenuSystem
 			}
 		}
 		// Cleared as in EnterView, so the next Render shows only what the current view draws.
-		if ( term != null )
-		{
-			term.Clear( colBG: Terminal.Colors.Black, colFG: Terminal.Colors.LightGrey );
-		}
+		ClearTerminal();
         return wasOpened;
 	}
 

@@ -107,10 +107,6 @@ namespace Geometric.AssetManagement
 
         public void RegisterAsset(string address)
         {
-            if (_requests == null)
-            {
-                _requests = new Dictionary<string, AssetRequest<T>>();
-            }
             // Re-registering an address replaces the entry without removing this loader from the
             // old request's clients.
             _requests[address] = GetRequestFor(address);
