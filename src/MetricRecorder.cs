@@ -38,9 +38,9 @@ public class MetricRecorder
     private float runningAvg;
 
     /// <summary>
-    /// Number of windows completed so far, held at windowCount-1 once the buffer is full.
+    /// Number of windows held so far, windowCount once the buffer is full.
     /// </summary>
-    internal int RecordedMetricCount => winIdx;
+    internal int RecordedMetricCount => winIdx == windowCount - 1 && metricsList[winIdx] != null ? windowCount : winIdx;
 
     public MetricRecorder(int windowSize, int windowCount)
     {

@@ -158,16 +158,16 @@ public class DynamicLoadingTests : EngineTest
 	public void ReportHasTheHeaderAndOneRowPerLoadedPart()
 	{
 		Boot(Forest);
-		// A load without stats adds no row.
+		// A load without stats after a gathered one adds no row and leaves the gathered rows.
 		var settings = DynamicLoadingSettingsContainer.Load();
-		settings.GatherStats = false;
 		activator.LoadSceneDynamic(Forest, false);
 		RunUntil(() => activator.GetLoader(Forest).IsFullyLoaded);
 		activator.UnloadSceneDynamic(Forest);
 		RunUntil(() => !activator.GetLoader(Forest).IsFullyLoaded);
-		settings.GatherStats = true;
+		settings.GatherStats = false;
 		activator.LoadSceneDynamic(Forest, false);
 		RunUntil(() => activator.GetLoader(Forest).IsFullyLoaded);
+		settings.GatherStats = true;
 		var folder = new DirectoryInfo(Path.GetDirectoryName(DebugUtils.GetConsoleLogPath("x")));
 		var before = folder.Exists ? folder.GetFiles("dynamic_loading_report_*.txt").Select(f => f.Name).ToList() : new List<string>();
 		DynamicSceneLoadingSetup.WriteDynamicLoadingReport();

@@ -71,7 +71,7 @@ public class MetricsTests : EngineTest
 		Assert.Equal( -1, c.GetKeyIdx( "k32" ) );
 		Assert.Equal( 31, c.GetKeyIdx( "k31" ) );
 
-		var r = new MetricRecorder( 2, 3 );
+		var r = c.GetRecorder( 0 );	// window size 2, three slots
 		Assert.Null( r.GetNewestMetrics() );
 		for ( int i = 1; i <= 5; i++ )
 		{
@@ -82,6 +82,9 @@ public class MetricsTests : EngineTest
 		Assert.Equal( new[] { -1f, -2f, -5f }, r.GetMetrics().Select( m => m.min ) );
 		Assert.Equal( -5f, r.GetNewestMetrics().min );	// the newest is in the last slot
 		Assert.Equal( (-5f, 5f), (r.globalMin, r.globalMax) );
+		var s = new MutableString( 256 );
+		c.ToDebugString( s );
+		Assert.StartsWith( "MetricRecorderCollection\n window size: 2 frames. Recorded windows: 3\n", s.ToString() );	// all three slots
 		var one = new MetricRecorder( 2, 1 );	// one slot: full after the first window
 		one.Record( 3 );
 		one.Record( 5 );

@@ -556,7 +556,7 @@ namespace Geometric.DynamicLoading
 
             var settings = GetSettings();
             bool isUnloadable = settings.IsUnloadable();
-            if (settings.GatherStats) _currentSceneLoadingStats = new SceneLoadingStats(_sceneName, _prefabsToLoad.Count);
+            _currentSceneLoadingStats = settings.GatherStats ? new SceneLoadingStats(_sceneName, _prefabsToLoad.Count) : null;
             bool shouldRecordStats = _currentSceneLoadingStats != null;
             // Parts and loaders are reset before the baseline frames, so ForceFinishLoading can
             // run during them.
