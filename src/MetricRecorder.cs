@@ -40,7 +40,10 @@ public class MetricRecorder
     /// <summary>
     /// Number of windows held so far, windowCount once the buffer is full.
     /// </summary>
-    internal int RecordedMetricCount => winIdx == windowCount - 1 && metricsList[winIdx] != null ? windowCount : winIdx;
+    internal int RecordedMetricCount => IsFull ? windowCount : winIdx;
+
+    // Record pins winIdx to the last slot once every slot holds a window.
+    private bool IsFull => winIdx == windowCount - 1 && metricsList[winIdx] != null;
 
     public MetricRecorder(int windowSize, int windowCount)
     {
@@ -121,7 +124,7 @@ public class MetricRecorder
     public WindowStats GetNewestMetrics() {
         // Null until the first full window has been recorded. Once the buffer is full, Record
         // writes each new window into the last slot, so the newest is there.
-        if (winIdx == windowCount - 1 && metricsList[winIdx] != null)
+        if (IsFull)
             return metricsList[winIdx];
         if (winIdx == 0)
             return null;
