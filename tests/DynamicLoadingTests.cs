@@ -142,6 +142,7 @@ public class DynamicLoadingTests : EngineTest
 		Assert.False(SceneManager.GetSceneByPath(Meadow).IsValid());
 		Assert.True(activator.HasPendingOperation(meadow) && !activator.HasLoadingInWaitList());
 
+		activator.UnloadSceneDynamic(Meadow, true); // immediate: the queued meadow does not start
 		activator.ForceFinishLoading(Meadow); // not running: ignored
 		Assert.False(Setup().Loaded || meadow.IsFullyLoaded || SceneManager.GetSceneByPath(Meadow).IsValid());
 		activator.ForceFinishLoading(Forest);
@@ -356,6 +357,12 @@ public class DynamicLoadingTests : EngineTest
 		Assert.True(conductor.TryPerformOperationInFrame(Op.Culling));
 		conductor.SetOperationDone(Op.DynamicLoading); // not the running one: ignored
 		Assert.Equal(Op.Culling, conductor.CurrentOperation);
+		Assert.False(conductor.TryPerformOperationInFrame(Op.Saving, false)); // takes the frame without multiples
+		Assert.True(conductor.TryPerformOperationInFrame(Op.Saving, false));
+		Assert.False(conductor.TryPerformOperationInFrame(Op.Saving, false));
+		conductor.SetOperationDone(Op.Saving);
+		Engine.RunFrame();
+		Assert.True(conductor.TryPerformOperationInFrame(Op.Culling));
 		conductor.SetOperationDone(Op.Culling);
 		Assert.Equal(Op.None, conductor.CurrentOperation);
 		Assert.Equal(Op.Culling, conductor.LatestOperation);

@@ -21,6 +21,7 @@ namespace Geometric
         private Operation _lastFrameOperation;
         private Operation _currentFrameOperation;
         private int       _lastOperationFrame;
+        private bool      _isCurrentOperationGranted;
         private static FrameTimeConductor _instance;
         public static FrameTimeConductor Instance => _instance;
         public static bool Initialized => _instance != null;
@@ -52,13 +53,17 @@ namespace Geometric
                 if (Time.frameCount != _lastOperationFrame)
                 {
                     SetCurrentFrameOperation(operation);
+                    _isCurrentOperationGranted = true;
                     return true;
                 }
                 return false;
             }
 
-            if (_currentFrameOperation == operation && allowMultipleOfSameOperation)
+            // A taken-over frame is granted on the taker's next call even when multiples are not
+            // allowed.
+            if (_currentFrameOperation == operation && (allowMultipleOfSameOperation || !_isCurrentOperationGranted))
             {
+                _isCurrentOperationGranted = true;
                 return true;
             }
 
@@ -67,6 +72,7 @@ namespace Geometric
             if (_currentFrameOperation > operation)
             {
                 SetCurrentFrameOperation(operation);
+                _isCurrentOperationGranted = false;
                 return false;
             }
 

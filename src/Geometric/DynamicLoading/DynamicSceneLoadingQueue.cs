@@ -84,8 +84,8 @@ namespace Geometric.DynamicLoading
         }
 
         /// <summary>
-        /// Bypasses both the queue and the wait list, but its completion callback still advances
-        /// the queue.
+        /// Bypasses both the queue and the wait list, and its completion does not advance the
+        /// queue.
         /// </summary>
         public void LoadSceneImmediate(SceneLoader sceneLoader)
         {
@@ -185,8 +185,8 @@ namespace Geometric.DynamicLoading
         }
 
         /// <summary>
-        /// Every loader callback comes here and moves on to the next queued operation; the loader
-        /// argument is not used.
+        /// Every queued operation's callback comes here and moves on to the next queued operation;
+        /// the loader argument is not used.
         /// </summary>
         private void HandleOperationFinished(SceneLoader loader)
         {
@@ -232,20 +232,20 @@ namespace Geometric.DynamicLoading
             // otherwise the loader is only asked to make sure it is loaded.
             if (!sceneIfLoaded.IsValid() || !sceneIfLoaded.isLoaded)
             {
-                sceneLoader.LoadSceneAsync(HandleOperationFinished, immediate);
+                sceneLoader.LoadSceneAsync(immediate ? null : HandleOperationFinished, immediate);
                 return;
             }
-            sceneLoader.EnsureSceneLoaded(HandleOperationFinished, immediate);
+            sceneLoader.EnsureSceneLoaded(immediate ? null : HandleOperationFinished, immediate);
         }
 
         private void ExecuteSceneUnload(SceneLoader sceneLoader, bool immediate, OperationType type)
         {
             if (type == OperationType.UnloadAssets)
             {
-                sceneLoader.UnloadSceneAssets(HandleOperationFinished, immediate);
+                sceneLoader.UnloadSceneAssets(immediate ? null : HandleOperationFinished, immediate);
                 return;
             }
-            sceneLoader.UnloadSceneAsync(HandleOperationFinished, immediate);
+            sceneLoader.UnloadSceneAsync(immediate ? null : HandleOperationFinished, immediate);
         }
     }
 }
