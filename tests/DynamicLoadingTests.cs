@@ -183,6 +183,19 @@ public class DynamicLoadingTests : EngineTest
 		Assert.StartsWith("Forest,1,1,1,0,0,0,0,", lines[2]);
 		Assert.All(lines, line => Assert.Equal(24, line.Split(',').Length));
 		Assert.Empty(DynamicSceneLoadingSetup.LatestDynamicLoadingStats);
+
+		// A part loading for 250 frames with a time recorded only in its first still reports; a time recorded while
+		// unloading a part never measured lands on no other part.
+		var stats = new SceneLoadingStats("Long", 2);
+		stats.BeginPartLoadMeasurement(0);
+		stats.RecordPartOperationTime(SceneLoadOperationType.ResourceRequestGetAsset, 1);
+		for (int i = 0; i < 250; i++) Engine.RunFrame();
+		stats.EndPartLoadMeasurement();
+		stats.BeginUnloadMeasurement(1);
+		stats.RecordPartOperationTime(SceneLoadOperationType.ResourceRequestGetAsset, 5);
+		var report = new StringWriter();
+		stats.WriteReport(report);
+		Assert.Equal(new[] { "1", "251" }, report.ToString().Split(',')[11..13]);
 	}
 
 	[Fact]

@@ -82,10 +82,10 @@ namespace Geometric.DynamicLoading
         {
             var stats = Parts[part];
             // Parts that were never measured during loading, such as empty groups, are skipped on
-            // unload.
+            // unload, and no earlier part stays current for them.
+            _currentLoadingPart = stats;
             if (stats == null) return;
             stats.BeginUnload();
-            _currentLoadingPart = stats;
         }
 
         public void EndPartUnloadMeasurement()

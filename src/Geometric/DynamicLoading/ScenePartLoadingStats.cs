@@ -30,7 +30,7 @@ namespace Geometric.DynamicLoading
         
         
         /// <summary>
-        /// Both buffers are indexed by relative frame and doubled on demand, so 200 is only a
+        /// Both buffers are indexed by relative frame and grown on demand, so 200 is only a
         /// starting size.
         /// </summary>
         private float[] frameTimeAdded = new float[200];
@@ -77,9 +77,8 @@ namespace Geometric.DynamicLoading
             int index = GetCurrentFrameRelativeIndex() - 1;
             if (index >= totalFrameTimes.Length)
             {
-                // Doubling once is enough only if the index grows by at most one slot per frame; a
-                // larger jump would still overflow.
-                Array.Resize(ref totalFrameTimes, totalFrameTimes.Length*2);
+                // Grows to at least the index, so frames skipped between calls still fit.
+                Array.Resize(ref totalFrameTimes, Math.Max(totalFrameTimes.Length*2, index + 1));
             }
             if (index >= 0)
                 totalFrameTimes[index] = time;
@@ -125,7 +124,7 @@ namespace Geometric.DynamicLoading
             int frame = GetCurrentFrameRelativeIndex();
             if (frame >= frameTimeAdded.Length)
             {
-                Array.Resize(ref frameTimeAdded, frameTimeAdded.Length*2);
+                Array.Resize(ref frameTimeAdded, Math.Max(frameTimeAdded.Length*2, frame + 1));
             }
             // Several operations in one frame add up into that frame's slot.
             frameTimeAdded[frame] += time;
@@ -153,6 +152,10 @@ namespace Geometric.DynamicLoading
         {
             int loadedFrames = (loadEndFrame - loadStartFrame) + 1;
             int unloadedFrames = (unloadEndFrame- unloadStartFrame) + 1;
+            // Frames with nothing recorded at the end were never written, so the buffers may be
+            // shorter than the frames read below.
+            if (frameTimeAdded.Length < loadedFrames) Array.Resize(ref frameTimeAdded, loadedFrames);
+            if (totalFrameTimes.Length < loadedFrames + unloadedFrames) Array.Resize(ref totalFrameTimes, loadedFrames + unloadedFrames);
 
             // Find returns a default event with Duration 0 when no such operation was recorded, so
             // the column reads 0.
