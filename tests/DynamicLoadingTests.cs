@@ -70,7 +70,8 @@ public class DynamicLoadingTests : EngineTest
 			trees.SetParent(content.transform, false);
 			rocks.SetParent(content.transform, false);
 			rocks.localPosition = new Vector3(0, 3, 0);
-			SetFields(content.AddComponent<DynamicSceneLoadingSetup>(), "{\"_prefabsToLoad\":[{\"TotalGameObjects\":4,\"MaxDepth\":2,\"Items\":[" +
+			SetFields(content.AddComponent<DynamicSceneLoadingSetup>(), "{\"_parts\":[{\"Elements\":[null,null]},{\"Elements\":[null]}]," +
+				"\"_prefabsToLoad\":[{\"TotalGameObjects\":4,\"MaxDepth\":2,\"Items\":[" +
 				Item(trees, "Props/Tree", 1) + "," + Item(trees, "Props/Tree", 2) + "]},{\"Items\":[" + Item(rocks, "Props/Rock", 3) + "]}]}");
 		});
 		Engine.AddSceneToBuild(Meadow, () => new GameObject("Grass"));
@@ -113,6 +114,12 @@ public class DynamicLoadingTests : EngineTest
 		Assert.Empty(setup.Parts);
 		Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name.EndsWith("(Clone)"));
 		Assert.Empty(Requests);
+		// Unloaded at once while streaming, the load is finished first and the queue goes on.
+		activator.LoadSceneDynamic(Forest, false);
+		RunUntil(() => setup.Parts.Count == 2 && setup.Parts[0].Elements[0] != null);
+		activator.UnloadSceneDynamic(Forest, true);
+		Engine.RunFrame();
+		Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name.EndsWith("(Clone)"));
 		activator.LoadSceneDynamic(Forest, false);
 		RunUntil(() => loader.IsFullyLoaded);
 
@@ -120,12 +127,22 @@ public class DynamicLoadingTests : EngineTest
 		RunUntil(() => !SceneManager.GetSceneByPath(Forest).IsValid());
 		Assert.False(loader.IsFullyLoaded);
 		Assert.Empty(Requests);
+		// An immediate load into the scene's saved parts fills one slot per item.
+		activator.LoadSceneDynamic(Forest, true);
+		RunUntil(() => loader.IsFullyLoaded);
+		Assert.Equal(new[] { 2, 1 }, Setup().Parts.Select(p => p.Elements.Count(e => e != null)));
+		// Items equal without transform changes hash alike, whatever their unused transform values.
+		var item = new DynamicSceneLoadingSetup.SceneLoadableItem { PrefabPath = "Props/Tree" };
+		var moved = new DynamicSceneLoadingSetup.SceneLoadableItem { PrefabPath = "Props/Tree", Position = Vector3.one };
+		Assert.True(item.Equals(moved) && item.GetHashCode() == moved.GetHashCode());
 	}
 
 	[Fact]
 	public void QueueRunsOneOperationAtATimeForceFinishCompletesTheRunningOneAndTheWaitListCancelsOpposites()
 	{
 		Boot(Forest, Meadow);
+		// Load only: instances are still kept in their slots while streaming, so force-finish makes only the rest.
+		DynamicLoadingSettingsContainer.Load().OperationMode = DynamicLoadingOperationMode.LoadOnly;
 		var meadow = activator.GetLoader(Meadow);
 		activator.LoadSceneDynamic(Meadow, false, true);
 		Engine.RunFrame();
@@ -137,7 +154,7 @@ public class DynamicLoadingTests : EngineTest
 
 		activator.LoadSceneDynamic(Forest, false);
 		activator.ProcessDynamicLoadingWaitList(); // the meadow queues behind the forest
-		RunUntil(() => Setup()?.Parts.Count == 2 && Setup().Parts[0].Elements[0] != null);
+		RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "Tree(Clone)"));
 		var firstTree = Setup().Parts[0].Elements[0];
 		Assert.False(SceneManager.GetSceneByPath(Meadow).IsValid());
 		Assert.True(activator.HasPendingOperation(meadow) && !activator.HasLoadingInWaitList());

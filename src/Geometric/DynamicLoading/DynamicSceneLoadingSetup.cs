@@ -78,9 +78,8 @@ namespace Geometric.DynamicLoading
                 Scale == other.Scale &&
                 other.InitialActiveState == InitialActiveState));
             /// <summary>
-            /// Hashes every field regardless of ApplyTransformModifications, so items that Equals
-            /// treats as equal can still hash differently when their unused transform values
-            /// differ.
+            /// Hashes the transform values only when ApplyTransformModifications is set, as Equals
+            /// compares them, so equal items hash alike.
             /// </summary>
             public override int GetHashCode()
             {
@@ -88,6 +87,7 @@ namespace Geometric.DynamicLoading
                 hashCode = hashCode * -1521134295 + EqualityComparer<Transform>.Default.GetHashCode(Root);
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(PrefabPath);
                 hashCode = hashCode * -1521134295 + ApplyTransformModifications.GetHashCode();
+                if (!ApplyTransformModifications) return hashCode;
                 hashCode = hashCode * -1521134295 + Position.GetHashCode();
                 hashCode = hashCode * -1521134295 + Rotation.GetHashCode();
                 hashCode = hashCode * -1521134295 + Scale.GetHashCode();
@@ -181,6 +181,7 @@ namespace Geometric.DynamicLoading
         public bool OnlyUseOtherContentRoots => _onlyUseOtherContentRoots;
 
         private Coroutine _currentRoutine;
+        private Action _loadingDone;
 
         #endregion
 
@@ -337,14 +338,22 @@ namespace Geometric.DynamicLoading
             }
             else
             {
-                // The handle is kept so ForceFinishLoading can stop this routine and finish the
-                // rest synchronously.
+                // The handle and callback are kept so ForceFinishLoading can stop this routine and
+                // finish the rest synchronously.
+                _loadingDone = onDone;
                 _currentRoutine = StartCoroutine(LoadRoutine(onDone));
             }
         }
 
         public void StartUnloading(Action onDone, bool immediate)
         {
+            // A load still streaming is finished first and its caller told, so it does not go on
+            // instantiating into the parts that the unload clears.
+            if (_currentRoutine != null)
+            {
+                ForceFinishLoading();
+                _loadingDone?.Invoke();
+            }
             // Cleared before any branch, so the scene reads as not loaded even while an unload
             // routine is still running.
             Loaded = false;
@@ -362,7 +371,7 @@ namespace Geometric.DynamicLoading
             }
             else
             {
-                _currentRoutine = StartCoroutine(UnloadRoutine(onDone));
+                StartCoroutine(UnloadRoutine(onDone));
             }
         }
 
@@ -428,7 +437,6 @@ namespace Geometric.DynamicLoading
 
         public void ForceFinishLoading()
         {
-            bool isUnloadable = GetSettings().IsUnloadable();
             if (_currentRoutine != null)
             {
                 StopCoroutine(_currentRoutine);
@@ -464,10 +472,7 @@ namespace Geometric.DynamicLoading
                         var item = _prefabsToLoad[p].Items[i];
                         var prefab = groupLoader.GetAsset(item.PrefabPath);
                         var instance = InstantiateLoadableItem(item, prefab);
-                        if (isUnloadable)
-                        {
-                            _parts[p].Elements[i] = instance;
-                        }
+                        _parts[p].Elements[i] = instance;
                     }
                 }
             }
@@ -509,13 +514,14 @@ namespace Geometric.DynamicLoading
                 OnScenePartInstantiated?.Invoke(obj, sceneLoadableItem.ContentRoot);
                 return obj;
             }
-            catch (Exception) { return null; }
+            catch (Exception e) { Debug.LogException(e); return null; }
         }
 
         private void LoadImmediate()
         {
             var settings = GetSettings();
             _prefabLoaders.Clear();
+            _parts.Clear();
             for (int r = 0; r < _prefabsToLoad.Count; r++)
             {
                 var pg = _prefabsToLoad[r];
@@ -555,21 +561,16 @@ namespace Geometric.DynamicLoading
             float frameTimeThreshold = _settings.TimeSliceThresholdMS / 1000f;
 
             var settings = GetSettings();
-            bool isUnloadable = settings.IsUnloadable();
             _currentSceneLoadingStats = settings.GatherStats ? new SceneLoadingStats(_sceneName, _prefabsToLoad.Count) : null;
             bool shouldRecordStats = _currentSceneLoadingStats != null;
             // Parts and loaders are reset before the baseline frames, so ForceFinishLoading can
-            // run during them.
-            if (isUnloadable)
+            // run during them. Every instance is kept in its slot, even when unloading is not
+            // possible, so ForceFinishLoading makes only the ones still missing.
+            _parts.Clear();
+            for (int p = 0; p < _prefabsToLoad.Count; p++)
             {
-                // Parts are rebuilt only when unloading is possible; otherwise instances are not
-                // tracked at all.
-                _parts.Clear();
-                for (int p = 0; p < _prefabsToLoad.Count; p++)
-                {
-                    var pg = _prefabsToLoad[p];
-                    AddPartFor(pg);
-                }
+                var pg = _prefabsToLoad[p];
+                AddPartFor(pg);
             }
             _prefabLoaders.Clear();
             if (shouldRecordStats)
@@ -581,9 +582,9 @@ namespace Geometric.DynamicLoading
             for (int p = 0; p < _prefabsToLoad.Count; p++)
             {
                 int count = _prefabsToLoad[p].Items.Count;
-                // Empty groups are skipped without a loader, so loader indices stop matching group
-                // indices after an empty group.
-                if (count == 0) continue;
+                // Empty groups get a loader with nothing to load and are skipped, so loader indices
+                // keep matching group indices.
+                if (count == 0) { AddPrefabLoader(); continue; }
                 _currentSceneLoadingStats?.BeginPartLoadMeasurement(p);
                 _currentSceneLoadingStats?.AddPartMetadata(_prefabsToLoad[p]);
                 _currentSceneLoadingStats?.BeginPartOperation(SceneLoadOperationType.ResourceLoadAsync);
@@ -625,10 +626,7 @@ namespace Geometric.DynamicLoading
                     var item = _prefabsToLoad[p].Items[i];
                     var prefab = prefabLoader.GetAsset(item.PrefabPath);
                     var instance = InstantiateLoadableItem(item, prefab);
-                    if (isUnloadable)
-                    {
-                        _parts[p].Elements[i] = instance;
-                    }
+                    _parts[p].Elements[i] = instance;
                     // Yields after an item once the time since the last yield goes over the
                     // budget, unless it was the last item; with an 8 ms budget and items taking 3
                     // ms, the yield comes after every third item.
