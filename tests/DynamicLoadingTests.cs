@@ -283,6 +283,16 @@ public class DynamicLoadingTests : EngineTest
 		Assert.Equal(AssetRequestStatus.Completed, group.Status);
 		Assert.Equal(AssetRequestStatus.Failed, group.GetStatus("Props/Missing"));
 		Assert.Equal(AssetRequestStatus.Failed, missing.Status);
+		// A group joining finished requests is told alone, and is done once.
+		var late = new AddressablesAssetGroupLoader<GameObject>();
+		late.OnSingleSuccess += s => events.Add("late got " + s);
+		late.OnDone += () => events.Add("late done");
+		late.RegisterAsset("Props/Tree");
+		late.RegisterAsset("Props/Missing");
+		events.Clear();
+		late.LoadAll();
+		Assert.Equal(new[] { "late got Props/Tree", "late done" }, events);
+		late.Clear();
 
 		a.Clear();
 		group.Clear();

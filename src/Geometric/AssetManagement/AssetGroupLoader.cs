@@ -19,8 +19,8 @@ namespace Geometric.AssetManagement
         public event Action<string> OnSingleFailure;
 
         /// <summary>
-        /// Each request adds this loader as a client, so the same loader may be notified again for
-        /// requests that were already done.
+        /// Each request adds this loader as a client; requests that were already done notify it at
+        /// once, and OnDone is raised once.
         /// </summary>
         public void LoadAll()
         {
@@ -34,6 +34,7 @@ namespace Geometric.AssetManagement
 
         public void LoadAllImmediately()
         {
+            Status = AssetRequestStatus.InProgress;
             foreach (var kvp in _requests)
             {
                 kvp.Value.LoadAssetImmediately(this);
@@ -46,6 +47,8 @@ namespace Geometric.AssetManagement
                 }
             }
 
+            // The last notification may already have completed the group and raised OnDone.
+            if (Status == AssetRequestStatus.Completed) return;
             Status = AssetRequestStatus.Completed;
             OnDone?.Invoke();
         }
@@ -80,6 +83,8 @@ namespace Geometric.AssetManagement
                 }
             }
 
+            // Ending the requests may already have completed the group and raised OnDone.
+            if (Status == AssetRequestStatus.Completed) return;
             Status = AssetRequestStatus.Completed;
             OnDone?.Invoke();
         }
@@ -156,7 +161,8 @@ namespace Geometric.AssetManagement
                 completed &= addressAssetPair.Value.Status == AssetRequestStatus.Completed || addressAssetPair.Value.Status == AssetRequestStatus.Failed;
             }
 
-            if (completed)
+            // A group already completed does not raise OnDone again for a later notification.
+            if (completed && Status != AssetRequestStatus.Completed)
             {
                 Status = AssetRequestStatus.Completed;
                 OnDone?.Invoke();

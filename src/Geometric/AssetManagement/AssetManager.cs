@@ -74,6 +74,8 @@ namespace Geometric.AssetManagement
                 return;
             }
             clients.Remove(client);
+            // An asset with no users left is no longer tracked.
+            if (clients.Count == 0) _unloadableAssetsUsageMap.Remove(assetId);
             
             // actually unload asset
             Resources.UnloadAsset(assetObject);

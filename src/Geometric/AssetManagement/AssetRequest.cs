@@ -22,8 +22,7 @@ namespace Geometric.AssetManagement
 
         public void LoadAsset(IAssetLoader loader)
         {
-            // A client added after completion is notified at once; all existing clients are
-            // notified again as well.
+            // A client added after completion is notified at once, and only that client.
             _clients.Add(loader);
             if (Status == AssetRequestStatus.Default)
             {
@@ -31,7 +30,7 @@ namespace Geometric.AssetManagement
             }
             else if (IsDone())
             {
-                NotifyClients();
+                NotifyClients(loader);
             }
         }
 
@@ -53,6 +52,11 @@ namespace Geometric.AssetManagement
         public void LoadAssetImmediately(IAssetLoader loader)
         {
             _clients.Add(loader);
+            if (IsDone())
+            {
+                NotifyClients(loader);
+                return;
+            }
             InternalLoadImmediately();
             NotifyClients();
         }
@@ -76,10 +80,14 @@ namespace Geometric.AssetManagement
             }
         }
 
-        private void NotifyClients()
+        private void NotifyClients(IAssetLoader onlyClient = null)
         {
             foreach (IAssetLoader client in _clients)
             {
+                if (onlyClient != null && client != onlyClient)
+                {
+                    continue;
+                }
                 if (Status == AssetRequestStatus.Completed)
                 {
                     client.OnAssetLoadSucceeded(this);
