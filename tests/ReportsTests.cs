@@ -60,13 +60,13 @@ public class ReportsTests : EngineTest
 		var rows = File.ReadAllLines(Path.Combine(Application.persistentDataPath, "runtime_scene_report_csv.txt")).Select(l => l.Split(',')).ToArray();
 		Assert.Equal("SceneName,StartupMemoryAdded,StartupMeshMemoryAdded,StartupTextureMemoryAdded,StartupObjectsAdded,MeshMemoryUsed", string.Join(",", rows[0]));
 		Assert.Equal(4, rows.Length);
-		// Mesh memory added is measured against the first baseline (the shared mesh alone), also for
-		// the later load; mesh memory used counts the shared mesh once, in the first scene reported.
+		// Mesh memory added is measured against the baseline taken before each load, so the later load
+		// counts only its own mesh; mesh memory used counts the shared mesh once, in the first scene reported.
 		long sharedSize = Profiler.GetRuntimeMemorySizeLong(shared), pebbleSize = Profiler.GetRuntimeMemorySizeLong(pebble), ownSize = Profiler.GetRuntimeMemorySizeLong(own);
 		Assert.Equal($"Rocks {pebbleSize} 0 {sharedSize + pebbleSize}", string.Join(" ", rows[1][0], rows[1][2], rows[1][3], rows[1][5]));
 		// Lake, unloaded before the report, keeps its load row but gets no object stats.
 		Assert.Equal("Lake 0", string.Join(" ", rows[2][0], rows[2][5]));
-		Assert.Equal($"Trees {pebbleSize + ownSize} 0 {ownSize}", string.Join(" ", rows[3][0], rows[3][2], rows[3][3], rows[3][5]));
+		Assert.Equal($"Trees {ownSize} 0 {ownSize}", string.Join(" ", rows[3][0], rows[3][2], rows[3][3], rows[3][5]));
 	}
 
 	[Fact]

@@ -46,8 +46,8 @@ namespace Geometric.Analysis
                 Scene.name,
                 Name,
                 Nested ? "Nested" : "",
-                (CullInTime * 1000f).ToString(),
-                (CullOutTime * 1000f).ToString()
+                (CullInTime * 1000f).ToString(System.Globalization.CultureInfo.InvariantCulture),
+                (CullOutTime * 1000f).ToString(System.Globalization.CultureInfo.InvariantCulture)
             };
         }
 

@@ -65,10 +65,9 @@ namespace Geometric.Analysis
 
         private void HandlePreLoadSceneAsync(string sceneName, SceneLoader sceneLoader)
         {
-            // The baseline is taken only while the stored mesh value is zero, so after the first
-            // capture every later scene is measured against that same first baseline rather than
-            // the previous scene.
-            if (_meshRecorder.Valid && _lastRecordedMeshValue == 0)
+            // The baseline is taken before every load, so each scene is measured against the memory
+            // in use just before it started.
+            if (_meshRecorder.Valid)
             { 
                 _lastRecordedTotalValue = _totalRecorder.LastValue;
                 _lastRecordedMeshValue = _meshRecorder.LastValue;
@@ -88,15 +87,14 @@ namespace Geometric.Analysis
             
             if (_meshRecorder.Valid)
             { 
-                // Absolute mode accumulates raw counter values across loads, while relative mode
-                // overwrites with current minus baseline. Example: baseline 400 and current 520
-                // gives 120.
+                // Absolute mode stores the raw counter values after the latest load, while relative
+                // mode stores current minus baseline. Example: baseline 400 and current 520 gives 120.
                 if (_absoluteValues)
                 { 
-                    stats.AddToStat(SceneRuntimeStatType.StartupMemoryAdded, _totalRecorder.LastValue);
-                    stats.AddToStat(SceneRuntimeStatType.StartupMeshMemoryAdded, _meshRecorder.LastValue);
-                    stats.AddToStat(SceneRuntimeStatType.StartupTextureMemoryAdded, _textureRecorder.LastValue);
-                    stats.AddToStat(SceneRuntimeStatType.StartupObjectsAdded, _objectCountRecorder.LastValue);
+                    stats.SetStat(SceneRuntimeStatType.StartupMemoryAdded, _totalRecorder.LastValue);
+                    stats.SetStat(SceneRuntimeStatType.StartupMeshMemoryAdded, _meshRecorder.LastValue);
+                    stats.SetStat(SceneRuntimeStatType.StartupTextureMemoryAdded, _textureRecorder.LastValue);
+                    stats.SetStat(SceneRuntimeStatType.StartupObjectsAdded, _objectCountRecorder.LastValue);
                 }
                 else
                 { 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Unity.Profiling;
@@ -160,14 +161,14 @@ namespace Geometric.DynamicLoading
                     var results = part.GetResult();
                     for (int i = 0; i < results.Length; i++)
                     {
-                        writer.Write(results[i]);
+                        writer.Write(results[i].ToString(CultureInfo.InvariantCulture));
                         writer.Write(",");
                     }
-                    writer.Write(BaselineFrameRatePreLoad);
+                    writer.Write(BaselineFrameRatePreLoad.ToString(CultureInfo.InvariantCulture));
                     writer.Write(",");
-                    writer.Write(BaselineFrameRatePreUnload);
+                    writer.Write(BaselineFrameRatePreUnload.ToString(CultureInfo.InvariantCulture));
                     writer.Write(",");
-                    writer.Write(BundlesReleaseTime);
+                    writer.Write(BundlesReleaseTime.ToString(CultureInfo.InvariantCulture));
                     writer.WriteLine();
                 }
             }

@@ -47,12 +47,12 @@ namespace Geometric.UI
             _prefabLoader.Clear();
             if (_loadedBarInstance != null)
             {
+                // The bar's BG children are collected again on the next load; objects assigned in
+                // the inspector stay.
+                _deactivateOnHide.RemoveAll(go => go != null && go.transform.parent == _loadedBarInstance.transform);
                 Destroy(_loadedBarInstance);
                 _loadedBarInstance = null;
             }
-            // The bar instance was just destroyed, so its BG children are collected again on the
-            // next load.
-            _deactivateOnHide.Clear();
         }
 
         private void HandleLoadingBarLoaded(GameObject obj)
