@@ -352,7 +352,7 @@ public class BlobRendering : UniverseBehaviour
             eyeOrientation = Quaternion.Lerp(eyeOrientation, Quaternion.AngleAxis(-90, Vector3.right), conf.flatten);
 
             Vector3 eyeSpacePos = Vector3.Lerp(center + (conf.radius + conf.eyeRadiusOffset) * eyeDirLerped,
-                center + (conf.radius * Vector3.up * (conf.eyeRadiusOffset)), conf.flatten);
+                center + (conf.radius + conf.eyeRadiusOffset) * Vector3.up, conf.flatten);
 
             eyePos = eyeSpacePos;
             eyeDir = eyeDirLerped;

@@ -59,7 +59,7 @@ public class MetricRecorderCollection
         this.windowCountMax = windowCountMax;
         this.infoString = infoString;
 
-        // Room for at most MAX_RECORDERS keys.
+        // Room for at most MAX_RECORDERS keys and MAX_LABELS labels; later labels are not stored.
         key2recorders = new DictionaryNoAllocStringKey<MetricRecorder>(MAX_RECORDERS);
         labels = new Label[MAX_LABELS];
         labelIdx = 0;
@@ -98,7 +98,7 @@ public class MetricRecorderCollection
 
     public void AddLabel(int frame, string labelName)
     {
-        if (labels != null)
+        if (labels != null && labelIdx < labels.Length)
             labels[labelIdx++] = new Label(frame, -1, labelName);
     }
 
@@ -128,7 +128,7 @@ public class MetricRecorderCollection
                 }
             }
 
-            if (addLabel)
+            if (addLabel && labelIdx < labels.Length)
             {
                 labels[labelIdx++] = new Label(frame, gameStateIdx, labelName);
             }

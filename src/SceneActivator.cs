@@ -484,8 +484,8 @@ public class SceneActivator : UniverseBehaviour
 			loader.UpdateDynamicLoadingStatus();
 		}
 
-		// Each action is isolated by the empty catch, so one throwing action does not stop the
-		// rest; its exception is discarded.
+		// Each action is isolated by the catch, so one throwing action does not stop the rest; its
+		// exception is logged.
 		for( int i=0, n=sleepingBehaviours.Count; i<n; i++ )
 		{
 			SleepBehaviour sleeper = sleepingBehaviours[i];
@@ -496,8 +496,9 @@ public class SceneActivator : UniverseBehaviour
 				{
 					action();
 				}
-				catch( System.Exception )
+				catch( System.Exception e )
 				{
+					Debug.LogException( e );
 				}
 			}
 

@@ -304,8 +304,8 @@ public class Terminal {
 		if (mesh == null) {
 			mesh = RecreateMesh();
 		}
-		// Only reached if mesh creation failed; rendering is skipped for that frame.
-		if (mesh == null) {
+		// Skipped if mesh creation failed (for that frame) or there is no text material.
+		if (mesh == null || mat == null) {
 			return;
 		}
 		if (isDirty) UpdateTextMeshUVs();

@@ -146,6 +146,7 @@ public class TerminalMenu {
 
 	public void Reset() {
 		highlightedIdx = 0;
+		currentPage = 0;
 	}
 
 	public void Clear() {

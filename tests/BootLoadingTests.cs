@@ -73,6 +73,10 @@ public class BootLoadingTests : EngineTest
 		}
 		// Village loads its async dependency Road at once, which must then count as loaded.
 		loaders["Assets/Scenes/Village.unity"].dependencies = new[] { loaders["Assets/Scenes/Road.unity"] };
+		// A throwing wake-up action is reported; the actions after it still run.
+		var woken = new List<string>();
+		SceneActivator.SleepUntilScenesLoaded(sleeper, () => throw new System.InvalidOperationException("wake failed"));
+		SceneActivator.SleepUntilScenesLoaded(sleeper, () => woken.Add("after"));
 		// The sync loader loaded in Awake; the sleeper is off until every auto-load scene is in.
 		Assert.True(SceneManager.GetSceneByPath("Assets/Scenes/A.unity").isLoaded);
 		Assert.False(sleeper.enabled);
@@ -88,8 +92,10 @@ public class BootLoadingTests : EngineTest
 		Assert.Equal(new[] { "start", "wake True BeforeFirstUpdate", "update TimeoutAfterLoading" }, sleeper.log);
 		Assert.True(SceneManager.GetSceneByPath("Assets/Scenes/B.unity").isLoaded);
 		Assert.Equal(1f, activator.LoadingProgress);
-		// The Ghost loader only logged the engine's error.
-		Assert.Equal(new[] { LogType.Error }, Debug.Logged.Where(l => l.type != LogType.Log).Select(l => l.type));
+		Assert.Equal(new[] { "after" }, woken);
+		// The Ghost loader only logged the engine's error, the throwing wake-up action its exception.
+		Assert.Equal(new[] { "Error", "Exception: System.InvalidOperationException: wake failed" },
+			Debug.Logged.Where(l => l.type != LogType.Log).Select(l => l.type == LogType.Error ? "Error" : l.type + ": " + l.message));
 		// The excluded loader deactivated itself and its scene never loaded.
 		Assert.False(loaders["Assets/Scenes/X.unity"].gameObject.activeSelf);
 		Assert.False(SceneManager.GetSceneByPath("Assets/Scenes/X.unity").IsValid());

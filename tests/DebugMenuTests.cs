@@ -184,6 +184,12 @@ public class DebugMenuTests : EngineTest
 		term.Disable();
 		Engine.RunFrame();
 		Assert.Empty( RenderLog.executed );
+
+		// Without a text material nothing is drawn, and rendering does not throw.
+		new Terminal( null, Font, W, 4 ).Enable();
+		Engine.RunFrame();
+		Assert.Empty( RenderLog.executed );
+		Assert.DoesNotContain( Debug.Logged, l => l.type == LogType.Exception );
 	}
 
 	[Fact]
@@ -212,6 +218,10 @@ public class DebugMenuTests : EngineTest
 		Assert.Equal( 0, menu.HighlightedIdx );	// clamped at the start
 		menu.HandleEvent( Evt.Up );
 		Assert.Equal( 24, menu.HandleEvent( Evt.Select ) );
+		menu.Reset();	// back to the first page, redrawn at the next Render
+		menu.Render( 0, 0, term, true );
+		rows = Frame();
+		Assert.Equal( ("Opt0", "Opt9"), (rows[2].Trim(), rows[11].Trim()) );
 
 		var few = new TerminalMenu( "Few", 10 );
 		few.AddOption( "a" );

@@ -70,6 +70,11 @@ public class MetricsTests : EngineTest
 			Assert.Equal( i, c.GetKeyIdx( "k" + i ) );
 		Assert.Equal( -1, c.GetKeyIdx( "k32" ) );
 		Assert.Equal( 31, c.GetKeyIdx( "k31" ) );
+		// Labels stop at 256 too, through either call.
+		for ( int i = 0; i < 257; i++ )
+			c.AddLabel( i, "l" + i );
+		c.AddLabelIfIdChanged( 300, 1, "past" );
+		Assert.Equal( (256, "l255"), (c.GetLabelsEditor().Count, c.GetLabelsEditor()[255].label) );
 
 		var r = c.GetRecorder( 0 );	// window size 2, three slots
 		Assert.Null( r.GetNewestMetrics() );

@@ -114,6 +114,11 @@ public class RenderingTests : EngineTest
 		Near(new Vector3(10, 1, 0), tentacle.transform.position);
 		Assert.Equal(0f, Block(tentacle).GetFloat("_TentacleLength"));
 		Assert.Equal(0f, Block(tentacle).GetFloat("_Radius"));
+
+		// Flattened, the eye sits on top of the surface: center + (radius + offset) * up.
+		a.flatten = 1f;
+		Engine.RunFrame();
+		Near(new Vector3(10, 3.5f, 0), blob.eyeObject.transform.position);
 	}
 
 	[Fact]
