@@ -83,8 +83,9 @@ public class DebugViewBookmarks : DebugMenuSystem.IDebugView
 				{
 					int idx = bookmarkList.HandleEvent( evt );
 					// Requires a refresh first: the index points into the cache, which is null
-					// until CacheBookmarks runs.
-					if ( idx >= 0 )
+					// until CacheBookmarks runs. A bookmark destroyed since (its scene unloaded) is
+					// skipped.
+					if ( idx >= 0 && bookmarkCache[idx] != null )
 					{
 						// Positions are read now, so a moved bookmark is used at its current
 						// place.

@@ -61,7 +61,7 @@ public static class GuiUtils
 
         var x = (float)x1;
         var y = (float)y1;
-        var i = 1;
+        var i = 0;
         while (i <= stepCnt)
         {
             tex.SetPixel((int)x, (int)y, col);

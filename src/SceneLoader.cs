@@ -97,7 +97,7 @@ public class SceneLoader : UniverseBehaviour
 			{
 				_ = $"Scene '{sceneLoader.scenePath}' is already loaded.";
 			}
-			if (sceneLoader.IsLoading())
+			else if (sceneLoader.IsLoading())
 			{
 				_ = $"Scene '{sceneLoader.scenePath}' is loading...";
 			}

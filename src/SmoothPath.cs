@@ -267,7 +267,7 @@ public class SmoothPath : UniverseBehaviour
         var pointCount = points.Length;
         for (int i = 0; i < pointCount; ++i)
         {
-            var frac = rangeStart01 + (float)i / (float)pointCount * rangeEnd01;
+            var frac = rangeStart01 + (float)i / Mathf.Max(pointCount - 1, 1) * (rangeEnd01 - rangeStart01);
             var p = vPath.GetPoint(frac);
             points[i] = transform.TransformPoint(p);
         }

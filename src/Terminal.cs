@@ -80,6 +80,9 @@ public class Terminal {
 	}
 
 	public void Reset() {
+		// A second Reset releases what the previous one made.
+		cmdBuf?.Release();
+		if (mesh != null) Object.Destroy(mesh);
 		cmdBuf = new CommandBuffer();
 		cmdBuf.name = "Debug Terminal";
 		// The cell count is fixed here; changing xTermChars or yTermChars later needs another

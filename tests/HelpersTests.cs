@@ -140,6 +140,6 @@ public class HelpersTests : EngineTest
 		Assert.Same(bar, GUI.Drawn.Last().texture);
 		var canvas = new Texture2D(8, 8);
 		GuiUtils.DrawLine(canvas, 0, 0, 4, 2, Color.green);
-		Assert.Equal(new[] { 0, 1, 10, 11 }, Enumerable.Range(0, 64).Where(i => canvas.GetPixels()[i] == Color.green).ToArray());
+		Assert.Equal(new[] { 0, 1, 10, 11, 20 }, Enumerable.Range(0, 64).Where(i => canvas.GetPixels()[i] == Color.green).ToArray());
 	}
 }

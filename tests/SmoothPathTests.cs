@@ -70,7 +70,7 @@ public class SmoothPathTests : EngineTest
 		Near(Vector3.up, rotation * Vector3.up);
 		var samples = new Vector3[4];
 		path.SamplePath(samples);
-		for (int i = 0; i < 4; i++) Near(new Vector3(100, 0, -2.5f * i), samples[i]);
+		for (int i = 0; i < 4; i++) Near(new Vector3(100, 0, -10f * i / 3), samples[i]);	// start to end
 	}
 
 	[Fact]
