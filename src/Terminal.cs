@@ -80,6 +80,9 @@ public class Terminal {
 	}
 
 	public void Reset() {
+		// A second Reset releases what the previous one made.
+		cmdBuf?.Release();
+		if (mesh != null) Object.Destroy(mesh);
 		cmdBuf = new CommandBuffer();
 		cmdBuf.name = "Debug Terminal";
 		// The cell count is fixed here; changing xTermChars or yTermChars later needs another
@@ -304,8 +307,8 @@ public class Terminal {
 		if (mesh == null) {
 			mesh = RecreateMesh();
 		}
-		// Only reached if mesh creation failed; rendering is skipped for that frame.
-		if (mesh == null) {
+		// Skipped if mesh creation failed (for that frame) or there is no text material.
+		if (mesh == null || mat == null) {
 			return;
 		}
 		if (isDirty) UpdateTextMeshUVs();
