@@ -12,7 +12,7 @@ using Op = Geometric.FrameTimeConductor.Operation;
 
 public class DynamicLoadingTests : EngineTest
 {
-	const string Forest = "Assets/Scenes/Forest.unity", Meadow = "Assets/Scenes/Meadow.unity";
+	const string Forest = "Assets/Scenes/Forest.unity", Meadow = "Assets/Scenes/Meadow.unity", Desert = "Assets/Scenes/Desert.unity";
 	static readonly Quaternion Turn = new Quaternion(0, 0.7071068f, 0, 0.7071068f);
 	SceneActivator activator;
 
@@ -75,6 +75,13 @@ public class DynamicLoadingTests : EngineTest
 				Item(trees, "Props/Tree", 1) + "," + Item(trees, "Props/Tree", 2) + "]},{\"Items\":[" + Item(rocks, "Props/Rock", 3) + "]}]}");
 		});
 		Engine.AddSceneToBuild(Meadow, () => new GameObject("Grass"));
+		// Desert streams an empty group, a group whose prefab is missing, and a rock under "Dunes".
+		Engine.AddSceneToBuild(Desert, () =>
+		{
+			var dunes = new GameObject("Dunes");
+			SetFields(dunes.AddComponent<DynamicSceneLoadingSetup>(), "{\"_prefabsToLoad\":[{\"Items\":[]},{\"Items\":[" +
+				Item(dunes.transform, "Props/Missing", 1) + "]},{\"Items\":[" + Item(dunes.transform, "Props/Rock", 2) + "]}]}");
+		});
 		SceneManager.LoadScene("Assets/Scenes/Boot.unity");
 		Engine.RunFrame(); // the loaders register with the activator in Start
 	}
@@ -140,7 +147,7 @@ public class DynamicLoadingTests : EngineTest
 	[Fact]
 	public void QueueRunsOneOperationAtATimeForceFinishCompletesTheRunningOneAndTheWaitListCancelsOpposites()
 	{
-		Boot(Forest, Meadow);
+		Boot(Forest, Meadow, Desert);
 		// Load only: instances are still kept in their slots while streaming, so force-finish makes only the rest.
 		DynamicLoadingSettingsContainer.Load().OperationMode = DynamicLoadingOperationMode.LoadOnly;
 		var meadow = activator.GetLoader(Meadow);
@@ -170,6 +177,12 @@ public class DynamicLoadingTests : EngineTest
 		Assert.Equal(new[] { "Tree(Clone)", "Tree(Clone)", "Rock(Clone)" },
 			Object.FindObjectsOfType<Transform>().Where(t => t.name.EndsWith("(Clone)")).Select(t => t.name));
 		AssertInstance(Setup().Parts[1].Elements[0], "Rock(Clone)", "Rocks", new Vector3(3, 0, 5));
+		// Past an empty group, force-finish still reads each group's assets from that group's own loader.
+		activator.LoadSceneDynamic(Desert, false);
+		RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "Rock(Clone)" && t.parent.name == "Dunes"));
+		activator.ForceFinishLoading(Desert);
+		Assert.True(activator.GetLoader(Desert).IsFullyLoaded);
+		Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Rock(Clone)" && t.parent.name == "Dunes");
 	}
 
 	[Fact]
