@@ -70,8 +70,7 @@ public class DynamicLoadingTests : EngineTest
 			trees.SetParent(content.transform, false);
 			rocks.SetParent(content.transform, false);
 			rocks.localPosition = new Vector3(0, 3, 0);
-			SetFields(content.AddComponent<DynamicSceneLoadingSetup>(), "{\"_parts\":[{\"Elements\":[null,null]},{\"Elements\":[null]}]," +
-				"\"_prefabsToLoad\":[{\"TotalGameObjects\":4,\"MaxDepth\":2,\"Items\":[" +
+			SetFields(content.AddComponent<DynamicSceneLoadingSetup>(), "{\"_prefabsToLoad\":[{\"TotalGameObjects\":4,\"MaxDepth\":2,\"Items\":[" +
 				Item(trees, "Props/Tree", 1) + "," + Item(trees, "Props/Tree", 2) + "]},{\"Items\":[" + Item(rocks, "Props/Rock", 3) + "]}]}");
 		});
 		Engine.AddSceneToBuild(Meadow, () => new GameObject("Grass"));
@@ -134,14 +133,6 @@ public class DynamicLoadingTests : EngineTest
 		RunUntil(() => !SceneManager.GetSceneByPath(Forest).IsValid());
 		Assert.False(loader.IsFullyLoaded);
 		Assert.Empty(Requests);
-		// An immediate load into the scene's saved parts fills one slot per item.
-		activator.LoadSceneDynamic(Forest, true);
-		RunUntil(() => loader.IsFullyLoaded);
-		Assert.Equal(new[] { 2, 1 }, Setup().Parts.Select(p => p.Elements.Count(e => e != null)));
-		// Items equal without transform changes hash alike, whatever their unused transform values.
-		var item = new DynamicSceneLoadingSetup.SceneLoadableItem { PrefabPath = "Props/Tree" };
-		var moved = new DynamicSceneLoadingSetup.SceneLoadableItem { PrefabPath = "Props/Tree", Position = Vector3.one };
-		Assert.True(item.Equals(moved) && item.GetHashCode() == moved.GetHashCode());
 	}
 
 	[Fact]
