@@ -48,9 +48,7 @@ namespace Geometric.AssetManagement
             }
 
             // The last notification may already have completed the group and raised OnDone.
-            if (Status == AssetRequestStatus.Completed) return;
-            Status = AssetRequestStatus.Completed;
-            OnDone?.Invoke();
+            Complete();
         }
 
         /// <summary>
@@ -84,9 +82,7 @@ namespace Geometric.AssetManagement
             }
 
             // Ending the requests may already have completed the group and raised OnDone.
-            if (Status == AssetRequestStatus.Completed) return;
-            Status = AssetRequestStatus.Completed;
-            OnDone?.Invoke();
+            Complete();
         }
 
         /// <summary>
@@ -161,12 +157,18 @@ namespace Geometric.AssetManagement
                 completed &= addressAssetPair.Value.Status == AssetRequestStatus.Completed || addressAssetPair.Value.Status == AssetRequestStatus.Failed;
             }
 
-            // A group already completed does not raise OnDone again for a later notification.
-            if (completed && Status != AssetRequestStatus.Completed)
+            if (completed)
             {
-                Status = AssetRequestStatus.Completed;
-                OnDone?.Invoke();
+                Complete();
             }
+        }
+
+        private void Complete()
+        {
+            // A group already completed does not raise OnDone again.
+            if (Status == AssetRequestStatus.Completed) return;
+            Status = AssetRequestStatus.Completed;
+            OnDone?.Invoke();
         }
 
         public void OnAssetLoadFailed(AssetRequest request)
