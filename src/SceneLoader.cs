@@ -26,7 +26,7 @@ public class SceneLoader : UniverseBehaviour
 		// Excluded scenes deactivate this object, so Start never runs and nothing loads.
 		if (SceneActivator.IsInExclusionList(scenePath))
 		{
-			base.gameObject.SetActive(value: false);
+			gameObject.SetActive(false);
 			return;
 		}
 		// Path "Levels/Forest.unity" gives the name "Forest".
@@ -44,10 +44,10 @@ public class SceneLoader : UniverseBehaviour
 
 	private void Start()
 	{
-		SceneActivator componentInParent = GetComponentInParent<SceneActivator>();
-		if (componentInParent != null)
+		SceneActivator activator = GetComponentInParent<SceneActivator>();
+		if (activator != null)
 		{
-			componentInParent.RegisterSceneLoader(this);
+			activator.RegisterSceneLoader(this);
 		}
 		// A scene loaded synchronously skips its dependencies here.
 		if (!wasLoadedSynchronously)
@@ -56,7 +56,7 @@ public class SceneLoader : UniverseBehaviour
 		}
 	}
 
-	public bool ShouldAutoLoad => IsAutoLoadEnabled && autoLoad == true;
+	public bool ShouldAutoLoad => IsAutoLoadEnabled && autoLoad;
 
 	public bool IsFullyLoaded { get; private set; }
 
@@ -89,17 +89,16 @@ public class SceneLoader : UniverseBehaviour
 
 	private void LoadDependencies()
 	{
-		int i = 0;
-		for (int num = dependencies.Length; i < num; i++)
+		for (int i = 0; i < dependencies.Length; i++)
 		{
 			SceneLoader sceneLoader = dependencies[i];
 			if (sceneLoader.wasLoadedSynchronously || sceneLoader.IsLoaded())
 			{
-				_ = $"Scene '{sceneLoader.scenePath}' is already loaded.";
+				// Already loaded: nothing to do.
 			}
 			else if (sceneLoader.IsLoading())
 			{
-				_ = $"Scene '{sceneLoader.scenePath}' is loading...";
+				// Still loading: nothing to do.
 			}
 			else if (IsAutoLoadEnabled)
 			{
@@ -245,7 +244,7 @@ public class SceneLoader : UniverseBehaviour
 		foreach (GameObject gameObject in rootGameObjects)
 		{
 			DynamicSceneLoadingSetup dynamicSceneLoadingSetup = gameObject.GetComponent<DynamicSceneLoadingSetup>();
-			if ((bool)dynamicSceneLoadingSetup)
+			if (dynamicSceneLoadingSetup)
 			{
 				_dynamicLoadingSetup = dynamicSceneLoadingSetup;
 				break;
@@ -337,7 +336,7 @@ public class SceneLoader : UniverseBehaviour
 			foreach (GameObject gameObject in rootGameObjects)
 			{
 				DynamicSceneLoadingSetup dynamicSceneLoadingSetup = gameObject.GetComponent<DynamicSceneLoadingSetup>();
-				if ((bool)dynamicSceneLoadingSetup)
+				if (dynamicSceneLoadingSetup)
 				{
 					IsFullyLoaded = dynamicSceneLoadingSetup.Loaded;
 					return;
@@ -458,7 +457,7 @@ public class SceneLoader : UniverseBehaviour
 		// loader.
 		if (string.IsNullOrEmpty(sceneName))
 		{
-			sceneName = base.name;
+			sceneName = name;
 		}
 		string shortName;
 		// Truncates to 26 characters and pads to 27 columns, so a 30-character name shows its
@@ -485,16 +484,15 @@ public class SceneLoader : UniverseBehaviour
 			}
 			if (scene.isLoaded)
 			{
-				text += ((!scene.isLoaded) ? "      " : "LOADED");
+				text += "LOADED";
 			}
 			else if (loadOperation == null)
 			{
-				text += $" P1.0";
+				text += " P1.0";
 			}
 			else
 			{
-				string text2 = text;
-				text = text2 + $" P{loadOperation.progress,3:N1} " + (loadOperation.isDone ? "done" : "");
+				text += $" P{loadOperation.progress,3:N1} " + (loadOperation.isDone ? "done" : "");
 			}
 		}
 		else
