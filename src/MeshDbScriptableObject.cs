@@ -15,9 +15,9 @@ public class MeshHashes
 		this.indexHash = indexHash;
 	}
 
-	public MeshHashes( MeshHashes meshlets ) // copy constructor
+	public MeshHashes( MeshHashes other ) // copy constructor
 	{
-		this.indexHash = meshlets.indexHash;
+		this.indexHash = other.indexHash;
 	}
 }
 

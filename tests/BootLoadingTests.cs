@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J1 boot loading, J2 loading screen, J16 scene loader utilities.
+// Boot loading, the loading screen and the scene loader utilities.
 public class BootLoadingTests : EngineTest
 {
 	public class Sleeper : MonoBehaviour
