@@ -226,7 +226,7 @@ namespace Geometric.DynamicLoading
                 {
                     // Stops the whole scan at the first missing element, not just that part.
                     if (!item) return;
-                    bool isActiveInHierarchy = item.activeSelf;
+                    bool isActiveSelf = item.activeSelf;
                 }
             }
         }
@@ -243,18 +243,18 @@ namespace Geometric.DynamicLoading
             if (transform.childCount == 0) return;
             foreach (var prefabItemGroup in _prefabsToLoad)
             {
-                foreach (var llsc in prefabItemGroup.Items)
+                foreach (var item in prefabItemGroup.Items)
                 {
-                    if (llsc.Root == null) continue;
+                    if (item.Root == null) continue;
                     // Walks the roots from the newest back, so the most recently added matching
                     // root becomes the content root.
                     for (int i = _indirectLightRoots.Count - 1; i >= 0; i--)
                     {
                         var ilr = _indirectLightRoots[i];
                         if (ilr == null) continue;
-                        if (llsc.Root.IsChildOf(ilr.transform))
+                        if (item.Root.IsChildOf(ilr.transform))
                         {
-                            llsc.ContentRoot = ilr.transform;
+                            item.ContentRoot = ilr.transform;
                             break;
                         }
                     }
@@ -272,33 +272,33 @@ namespace Geometric.DynamicLoading
             var firstChild = transform.GetChild(0);
             foreach (var prefabItemGroup in _prefabsToLoad)
             {
-                foreach (var llsc in prefabItemGroup.Items)
+                foreach (var item in prefabItemGroup.Items)
                 {
                     foreach (var contentRoot in _otherContentRoots)
                     {
                         if (contentRoot == null) continue;
                         // Root is not null-checked here, so every item needs a Root before this
                         // runs.
-                        if (llsc.Root.IsChildOf(contentRoot))
+                        if (item.Root.IsChildOf(contentRoot))
                         {
-                            llsc.ContentRoot = contentRoot;
+                            item.ContentRoot = contentRoot;
                             break;
                         }
                     }
-                    if (llsc.ContentRoot == null)
+                    if (item.ContentRoot == null)
                     {
-                        if (llsc.Root.IsChildOf(firstChild))
+                        if (item.Root.IsChildOf(firstChild))
                         {
-                            llsc.ContentRoot = firstChild;
+                            item.ContentRoot = firstChild;
                         }
                         else
                         {
                             for (int j = 1; j < transform.childCount; j++)
                             {
                                 var child = transform.GetChild(j);
-                                if (llsc.Root.IsChildOf(child))
+                                if (item.Root.IsChildOf(child))
                                 {
-                                    llsc.ContentRoot = child;
+                                    item.ContentRoot = child;
                                     break;
                                 }
                             }
@@ -357,7 +357,6 @@ namespace Geometric.DynamicLoading
             // Cleared before any branch, so the scene reads as not loaded even while an unload
             // routine is still running.
             Loaded = false;
-            GetSettings();
             if (!IsDynamicLoadingEnabled())
             {
                 Loaded = false;
@@ -535,9 +534,8 @@ namespace Geometric.DynamicLoading
                 prefabLoader.LoadAllImmediately();
                 for (int j = 0; j < pg.Items.Count; j++)
                 {
-                    GameObject loadedPrefab = null;
                     var item = pg.Items[j];
-                    loadedPrefab = prefabLoader.GetAsset(item.PrefabPath);
+                    GameObject loadedPrefab = prefabLoader.GetAsset(item.PrefabPath);
                     var instantiatedObject = InstantiateLoadableItem(item, loadedPrefab);
                     if (settings.IsUnloadable())
                     {
