@@ -55,7 +55,7 @@ namespace Geometric.UI
             }
         }
 
-        private void HandleLoadingBarLoaded(GameObject obj)
+        private void HandleLoadingBarLoaded(GameObject prefab)
         {
             if (_shouldFadeIn)
             {
@@ -69,7 +69,7 @@ namespace Geometric.UI
                 _mainCanvas.alpha = 1f;
             }
 
-            _loadedBarInstance = Instantiate(obj, _prefabRoot);
+            _loadedBarInstance = Instantiate(prefab, _prefabRoot);
             for (int i = 0; i < _loadedBarInstance.transform.childCount; i++)
             {
                 // Children with "BG" in their name are switched off as soon as Hide is called,
