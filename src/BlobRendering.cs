@@ -119,8 +119,7 @@ public class BlobRendering : UniverseBehaviour
 
     private void Update()
     {
-        float dt = 0;
-        dt = UnityEngine.Time.deltaTime;
+        float dt = UnityEngine.Time.deltaTime;
 
         // Config lerping.
         if (lerpVelocity != 0)
@@ -244,7 +243,7 @@ public class BlobRendering : UniverseBehaviour
 
         if (stretchTarget != null)
         {
-            stretchPos = (Vector4)stretchTarget.position;
+            stretchPos = stretchTarget.position;
             stretchPos.w = conf.spikeAmount;
         }
 
@@ -426,7 +425,7 @@ public class BlobRendering : UniverseBehaviour
     {
         // _TentacleDir0 to _TentacleDir3 match tentacleCount; changing the count means changing
         // the shader names.
-        blobProps.SetVector("_EyeDir", (Vector4)eyeDir);
+        blobProps.SetVector("_EyeDir", eyeDir);
         if (tentacleDirs != null)
         {
             for (int i = 0; i < tentacleCount; i++)
