@@ -29,7 +29,7 @@ public class SetRenderQueue : MonoBehaviour
 
             foreach (var renderer in renderers)
             {
-                SetRenderQueueForRenderer(renderer as Renderer, renderQueue);
+                SetRenderQueueForRenderer(renderer, renderQueue);
             }
         }
         else
