@@ -46,12 +46,12 @@ public class DistanceAnalyzer {
 		ObjectCache obji = default;
 		for (int i = 0, n = objs.count; i < n; i++) {
 			var objPos = objs.Get(i).position;
-			var dist = (playerPos - objPos).sqrMagnitude;
-			if (dist <= sqrMaxDist) {
+			var sqrDist = (playerPos - objPos).sqrMagnitude;
+			if (sqrDist <= sqrMaxDist) {
 				// Stores the pool index; if objects are registered or removed before objInfo is
 				// read, those indices may point elsewhere.
 				obji.objIdx = i;
-				obji.sqrDistPlayer = dist;
+				obji.sqrDistPlayer = sqrDist;
 				objInfo.Add(obji);
 				objInRangeCount++;
 			}
