@@ -58,27 +58,27 @@ namespace Geometric.AssetManagement
             }
         }
 
-        private async void DelayedComplete(AsyncOperationHandle obj)
+        private async void DelayedComplete(AsyncOperationHandle handle)
         {
             await Task.Delay((int)AssetManager.Instance.SimulatedDelay);
-            HandleRequestCompleted(obj);
+            HandleRequestCompleted(handle);
         }
 
-        private void HandleRequestCompleted(AsyncOperationHandle obj)
+        private void HandleRequestCompleted(AsyncOperationHandle handle)
         {
             // Ignores callbacks from a handle that has since been replaced, such as a delayed
             // completion arriving late.
-            if (!obj.Equals(_addressablesRequest))
+            if (!handle.Equals(_addressablesRequest))
             {
                 return;
             }
 
-            if (!obj.IsValid() || obj.Status == AsyncOperationStatus.Failed)
+            if (!handle.IsValid() || handle.Status == AsyncOperationStatus.Failed)
             {
                 TriggerFailure();
                 return;
             }
-            Asset = obj.Result as T;
+            Asset = handle.Result as T;
             TriggerSuccess();
         }
 
