@@ -105,14 +105,14 @@ public class Terminal {
 
 		var vi = 0;
 
-		var szx = 1f / (float)xTermChars;
-		var szy = 1f / (float)yTermChars;
+		var szx = 1f / xTermChars;
+		var szy = 1f / yTermChars;
 		for (var y = 0; y < yTermChars; y++) {
 			// Row 0 is at the top: rows go downward from y = 1 in the unit square.
-			var vy = 1f - (float)(y + 1) * szy;
+			var vy = 1f - (y + 1) * szy;
 
 			for (var x = 0; x < xTermChars; x++) {
-				var vx = (float)x * szx;
+				var vx = x * szx;
 
 				vertices.Add(new Vector3(vx, vy, 0));
 				vertices.Add(new Vector3(vx + szx, vy, 0));
@@ -329,7 +329,7 @@ public class Terminal {
 
 		var idx = y * xTermChars + x;
 		var code = (uint)(c - fontProps.asciiOffset);
-		var val = (code) | (col << 8);
+		var val = code | (col << 8);
 		// The stored value may still carry the dirty bit, in which case it will not match and the
 		// cell is simply re-flagged.
 		if (val != buffer[idx]) {
@@ -379,8 +379,8 @@ public class Terminal {
 				var idxX = idX % fontProps.charsPerLine;
 				var idxY = fontProps.lines - 1 - (idX / fontProps.charsPerLine);
 
-				var vx = (float)idxX / (float)fontProps.charsPerLine;
-				var vy = (float)(idxY) / (float)fontProps.lines;
+				var vx = (float)idxX / fontProps.charsPerLine;
+				var vy = (float)idxY / fontProps.lines;
 
 				uvs[idx++] = new Vector2(vx + fontTextureShrinkage, vy + fontTextureShrinkage);
 				uvs[idx++] = new Vector2(vx + xSzChar - fontTextureShrinkage, vy + fontTextureShrinkage);
