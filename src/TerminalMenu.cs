@@ -109,7 +109,7 @@ public class TerminalMenu {
 			optionsCount = optionIndex + pageSize;
 		}
 
-		for (int i = optionIndex, n = optionsCount; i < n; i++) {
+		for (int i = optionIndex; i < optionsCount; i++) {
 			// The last page can hold fewer than pageSize options; the missing ones are skipped.
 			// Page 0 is not guarded, but paging requires at least pageSize options, so it is
 			// always full.
@@ -155,7 +155,7 @@ public class TerminalMenu {
 	}
 
 	public string ToDebugString() {
-		var str = $"TerminalMenu:"
+		var str = "TerminalMenu:"
 		          + $"\n  highlightedIdx={highlightedIdx}"
 		          + $"\n  showSelectedWhenInactive={showSelectedWhenInactive}";
 		return str;
