@@ -128,7 +128,7 @@ public class DebugMenuSystem
 
 	public void CloseMenuSystem()
 	{
-        if ( isMenuOpen == true || isOverlayOpen == true )
+        if ( isMenuOpen || isOverlayOpen )
 		{
             // Runs ExitView on the current view before both flags are cleared.
             SetSelectedView( -1 );	// 	Esc always returns to the main View
