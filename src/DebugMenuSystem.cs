@@ -141,14 +141,14 @@ public class DebugMenuSystem
 	{
         if ( this.isMenuOpen_ )
         {
-            term.SetColor( 0, Terminal.Colors.Cyan );
+            term.SetColor( Terminal.Colors.Black, Terminal.Colors.Cyan );
             term.PrintAt( helpOffset, 0, helpText );
 
             // At the top level the menu is drawn active; inside a view it is drawn inactive beside
             // it.
             if( selectedViewIdx == -1 )
             {
-                term.SetColor( 0, Terminal.Colors.White );
+                term.SetColor( Terminal.Colors.Black, Terminal.Colors.White );
                 menu.Render( 0, 0, term, true );
 				// render the default view on the right
 				if ( defaultView != null )
@@ -158,7 +158,7 @@ public class DebugMenuSystem
             }
             else
             {
-                term.SetColor( 0, Terminal.Colors.White );
+                term.SetColor( Terminal.Colors.Black, Terminal.Colors.White );
                 menu.Render( 0, 0, term, false );
                 views[selectedViewIdx].Render( term );
             }
@@ -167,11 +167,11 @@ public class DebugMenuSystem
 		// Checked independently of the menu, but the two flags are never both set by this class.
 		if( isOverlayOpen_ )
 		{
-			term.SetColor( 0, Terminal.Colors.Cyan );
+			term.SetColor( Terminal.Colors.Black, Terminal.Colors.Cyan );
 			term.PrintAt( this.helpOffset + 20, 0, 
 				"F11 : Disable overlay, Esc/B : Metering Info (generates garbage)" );
 
-			term.SetColor( 0, Terminal.Colors.White );
+			term.SetColor( Terminal.Colors.Black, Terminal.Colors.White );
 			// Overlay state is only entered through SetSelectedView with an index, so the index is
 			// valid here.
 			views[selectedViewIdx].Render( term );

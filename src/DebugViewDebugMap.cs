@@ -39,7 +39,7 @@ public class DebugViewDebugMap : DebugMenuSystem.IDebugView
 				mstr.Add( "\n\n" );
 			}
 
-			terminal.SetColor( 0, Terminal.Colors.White );
+			terminal.SetColor( Terminal.Colors.Black, Terminal.Colors.White );
 			terminal.PrintAt( 20, 2,  mstr );
 		}
 		else

@@ -90,7 +90,7 @@ public class Terminal {
 		mesh = RecreateMesh();
 		buffer = new uint[xTermChars * yTermChars];
 		// Clear marks every cell dirty, so the UV update that follows writes the whole mesh.
-		Clear(0, 7);
+		Clear(Colors.Black, Colors.LightGrey);
 		UpdateTextMeshUVs();
 		if (mat != null) {
 			mat.SetVector("charSize", new Vector4(xSzChar, ySzChar, 0, 0));
@@ -196,7 +196,7 @@ public class Terminal {
 	}
 
 	public void SetNormalColor() {
-		SetColor(0, 7);
+		SetColor(Colors.Black, Colors.LightGrey);
 	}
 	public void SetErrorColor() {
 		SetColor(5, 2);

@@ -94,7 +94,7 @@ public class TerminalMenu {
 		// Clears the whole terminal when the page changes so rows from the previous page do not
 		// remain.
 		if (HasPages && lastRenderedPage != currentPage) {
-			terminal.Clear(0, 7);
+			terminal.Clear(Terminal.Colors.Black, Terminal.Colors.LightGrey);
 			lastRenderedPage = currentPage;
 		}
 
