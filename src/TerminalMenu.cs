@@ -94,7 +94,7 @@ public class TerminalMenu {
 		// Clears the whole terminal when the page changes so rows from the previous page do not
 		// remain.
 		if (HasPages && lastRenderedPage != currentPage) {
-			terminal.Clear(0, 7);
+			terminal.Clear(Terminal.Colors.Black, Terminal.Colors.LightGrey);
 			lastRenderedPage = currentPage;
 		}
 
@@ -109,7 +109,7 @@ public class TerminalMenu {
 			optionsCount = optionIndex + pageSize;
 		}
 
-		for (int i = optionIndex, n = optionsCount; i < n; i++) {
+		for (int i = optionIndex; i < optionsCount; i++) {
 			// The last page can hold fewer than pageSize options; the missing ones are skipped.
 			// Page 0 is not guarded, but paging requires at least pageSize options, so it is
 			// always full.
@@ -155,7 +155,7 @@ public class TerminalMenu {
 	}
 
 	public string ToDebugString() {
-		var str = $"TerminalMenu:"
+		var str = "TerminalMenu:"
 		          + $"\n  highlightedIdx={highlightedIdx}"
 		          + $"\n  showSelectedWhenInactive={showSelectedWhenInactive}";
 		return str;
