@@ -75,13 +75,19 @@ namespace Geometric.DynamicLoading
             // The previous frame is the one that just finished, so its slot is one below the
             // current relative index; index 0 is skipped.
             int index = GetCurrentFrameRelativeIndex() - 1;
-            if (index >= totalFrameTimes.Length)
-            {
-                // Grows to at least the index, so frames skipped between calls still fit.
-                Array.Resize(ref totalFrameTimes, Math.Max(totalFrameTimes.Length*2, index + 1));
-            }
+            GrowToFit(ref totalFrameTimes, index + 1);
             if (index >= 0)
                 totalFrameTimes[index] = time;
+        }
+        
+        /// <summary>
+        /// Grows a buffer to at least length slots, so frames skipped between calls still fit;
+        /// it at least doubles, so growing one frame at a time resizes rarely.
+        /// </summary>
+        private static void GrowToFit(ref float[] buffer, int length)
+        {
+            if (buffer.Length < length)
+                Array.Resize(ref buffer, Math.Max(buffer.Length*2, length));
         }
         
         public void BeginOperation(SceneLoadOperationType operation)
@@ -122,10 +128,7 @@ namespace Geometric.DynamicLoading
         public void RecordTime(SceneLoadOperationType operation, float time)
         {
             int frame = GetCurrentFrameRelativeIndex();
-            if (frame >= frameTimeAdded.Length)
-            {
-                Array.Resize(ref frameTimeAdded, Math.Max(frameTimeAdded.Length*2, frame + 1));
-            }
+            GrowToFit(ref frameTimeAdded, frame + 1);
             // Several operations in one frame add up into that frame's slot.
             frameTimeAdded[frame] += time;
             events.Add(new SceneLoadOperationEvent
@@ -154,8 +157,8 @@ namespace Geometric.DynamicLoading
             int unloadedFrames = (unloadEndFrame- unloadStartFrame) + 1;
             // Frames with nothing recorded at the end were never written, so the buffers may be
             // shorter than the frames read below.
-            if (frameTimeAdded.Length < loadedFrames) Array.Resize(ref frameTimeAdded, loadedFrames);
-            if (totalFrameTimes.Length < loadedFrames + unloadedFrames) Array.Resize(ref totalFrameTimes, loadedFrames + unloadedFrames);
+            GrowToFit(ref frameTimeAdded, loadedFrames);
+            GrowToFit(ref totalFrameTimes, loadedFrames + unloadedFrames);
 
             // Find returns a default event with Duration 0 when no such operation was recorded, so
             // the column reads 0.
